@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace CRLib.SCH
+{
+    /// <summary>
+    /// <see cref="SCHPage"/> list.
+    /// </summary>
+    internal class SCHPageList : List<SCHPage>
+    { }
+}

@@ -1,0 +1,15 @@
+using System;
+
+namespace EDIF
+{
+    /// <summary>
+    /// Raised for malformed or unexpected node names while reading the tree.
+    /// </summary>
+    internal class EDIFException : Exception
+    {
+        public EDIFException(string message) : base(message)
+        {
+            
+        }
+    }
+}
