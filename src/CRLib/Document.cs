@@ -48,17 +48,17 @@ namespace CRLib
 
         public void LogError(string message)
         {
-            ILogSectionHelper.AddLogText(currentLogSection, TLogTextType.ltErrorMessage, message);
+            ILogSectionHelper.AddLogText(currentLogSection, TLogTextType.eLogError, message);
         }
 
         public void LogWarning(string message)
         {
-            ILogSectionHelper.AddLogText(currentLogSection, TLogTextType.ltWarningMessage, message);
+            ILogSectionHelper.AddLogText(currentLogSection, TLogTextType.eLogWarning, message);
         }
 
         public void LogEvent(string message)
         {
-            ILogSectionHelper.AddLogText(currentLogSection, TLogTextType.ltInformation, message);
+            ILogSectionHelper.AddLogText(currentLogSection, TLogTextType.eLogEvent, message);
         }
         #endregion
     }

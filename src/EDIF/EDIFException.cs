@@ -5,7 +5,7 @@ namespace EDIF
     /// <summary>
     /// Raised for malformed or unexpected node names while reading the tree.
     /// </summary>
-    internal class EDIFException : Exception
+    internal class EDIFException : SDKImporter.Common.ImporterException
     {
         public EDIFException(string message) : base(message)
         {

@@ -5,6 +5,15 @@ using SDKImporter.Common;
 
 namespace EDIF
 {
+    internal enum LoaderStatus
+    {
+        None,
+        Busy,
+        Succeed,
+        Error,
+        Cancelled
+    }
+
     /// <summary>
     /// Parses the text-list format line by line into an EDIFNode tree, either synchronously or on a
     /// BackgroundWorker.
@@ -225,8 +234,8 @@ namespace EDIF
                     {
                         ExtractValue(line, pos_1, pos_2);
                         pos_1 = pos + 1;
-                        // An unbalanced ')' sets currentNode to null, and the next value or '(' on
-                        // the same input then throws.
+                        if (currentNode.Parent == null)
+                            throw new EDIFException(string.Format("Unbalanced ')' at line {0}.", currentLineNumber));
                         currentNode = currentNode.Parent;
                     }
                     else if (line[pos] == ' ')

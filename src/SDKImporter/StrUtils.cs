@@ -7,7 +7,7 @@ namespace SDKImporter
     /// </summary>
     static internal class StrUtils
     {
-        public static bool SameText(string str_1, string str_2)
+        public static bool SameText(this string str_1, string str_2)
         {
             // Null on either side, even both, counts as not equal.
             if (str_1 == null || str_2 == null)

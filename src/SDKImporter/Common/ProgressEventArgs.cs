@@ -20,4 +20,6 @@ namespace SDKImporter.Common
             Cancel = false;
         }
     }
+
+    delegate void ProgressDelegate(object sender, ProgressEventArgs e);
 }
