@@ -193,6 +193,35 @@ namespace CRLib.PCB
         }
 
         /// <summary>
+        /// Equal when both are the same kind of dimension with the same four arrow and assist
+        /// points; the anchor and the text are not compared.
+        /// </summary>
+        public override bool ShapeEquals(Geometry geometry)
+        {
+            var dimension = geometry as Dimension;
+            if (dimension == null || dimension.GetType() != GetType())
+                return false;
+
+            return SameArrow(BeginPoint, dimension.BeginPoint) && SameArrow(EndPoint, dimension.EndPoint);
+        }
+
+        private static bool SameArrow(AssistArrow arrow1, AssistArrow arrow2)
+        {
+            if (arrow1 == null || arrow2 == null)
+                return arrow1 == arrow2;
+
+            return SamePoint(arrow1.ArrowPoint, arrow2.ArrowPoint) && SamePoint(arrow1.AssistPoint, arrow2.AssistPoint);
+        }
+
+        private static bool SamePoint(Pt pt1, Pt pt2)
+        {
+            if (pt1 == null || pt2 == null)
+                return pt1 == pt2;
+
+            return pt1.ShapeEquals(pt2);
+        }
+
+        /// <summary>
         /// Pt is not rotated, unlike MoveBy, so after a rotation the anchor and the arrow points no
         /// longer move together. Text is not rotated either.
         /// </summary>

@@ -1,12 +1,3 @@
-using Altium.AD6.Docking;
-using Altium.AD6.Sch.Document;
-using Altium.UbDev.DXP;
-using Altium.UbDev.Editor.PCB;
-using Altium.UbDev.Editor.Sch;
-using Altium.UbDev.InterfaceToCore;
-using Altium.UbDev.Server.ServerUtils.Entities;
-using DevExpress.Data.Mask;
-
 namespace CRLib.PCB
 {
     class PCBText : PCBPrimitive

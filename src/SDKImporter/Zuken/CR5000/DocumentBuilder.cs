@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Linq;
 using CRLib;
 using CRLib.PCB;
-using CRLib.Utils;
 using EDIF;
 using SDKImporter.Common;
 using StrUtils = SDKImporter.Common.Utils;

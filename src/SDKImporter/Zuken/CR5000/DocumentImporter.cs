@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.IO;
-using Altium.Translation;
 using CRLib;
 using DXP;
 using PCB;

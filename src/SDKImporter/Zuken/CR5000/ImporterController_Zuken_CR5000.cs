@@ -15,7 +15,6 @@ using SDKImporter.LogReport;
 using CRLib;
 using CRLib.PCB;
 using CRLib.SCH;
-using CRLib.Utils;
 using StrUtils = SDKImporter.Common.Utils;
 
 namespace SDKImporter.Zuken.CR5000

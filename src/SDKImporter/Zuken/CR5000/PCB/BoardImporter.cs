@@ -9,13 +9,8 @@ using SDKImporter.Common;
 using SDKImporter.Common.Geometry;
 using SDKImporter.LogReport;
 using SDKImporter.PCB;
-using SDKImporter.Zuken.CR5000.PCB.Geometry;
-using ArrayUtils = SDKImporter.Common.ArrayUtils;
-using CollectionUtils = SDKImporter.Common.CollectionUtils;
-using Font = CRLib.PCB.Font;
 using IPolySegment = PCB.IPolySegment;
 using PolySegment = PCB.PolySegment;
-using StrUtils = SDKImporter.Common.StrUtils;
 using Utils = SDKImporter.Common.Utils;
 
 namespace SDKImporter.Zuken.CR5000.PCB

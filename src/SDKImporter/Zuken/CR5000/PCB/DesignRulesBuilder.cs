@@ -169,9 +169,9 @@ namespace SDKImporter.Zuken.CR5000.PCB {
                 NodeProcessed(child);
             });
 
-            // A shape that stays None, whether it was absent or not recognised, rejects the entry
-            // just as a missing width does.
-            if (!patterWidth.Width.HasValue || patterWidth.Shape == PCBPatterWidthShape.None) {
+            // A shape that stays UNKNOWN, whether it was absent or not recognised, rejects the
+            // entry just as a missing width does.
+            if (!patterWidth.Width.HasValue || patterWidth.Shape == PatterWidthShape.UNKNOWN) {
                 LogWarning(String.Format("Cannot import {0} because width is undefined.", patterWidth));
                 return null;
             }
@@ -320,7 +320,7 @@ namespace SDKImporter.Zuken.CR5000.PCB {
 
             double? value = GetNodeValueAsCoord(compDRCGroupClearanceNode, 1);
             // The placementLayer child is read from the clearance node itself. A value that maps
-            // to NONE rejects the rule below.
+            // to UNKNOWN rejects the rule below.
             string placementLayerStr = GetNodeChildValue(compDRCGroupClearanceNode, "placementLayer", 1);
             PlacementLayer placementLayer = StrToPlacementLayer(placementLayerStr);
 
@@ -340,7 +340,7 @@ namespace SDKImporter.Zuken.CR5000.PCB {
 
             // All four parts are required. Any missing part makes the rule null, and it is not
             // added.
-            if (!value.HasValue || compDRCGroup1 == null || compDRCGroup2 == null || placementLayer == PlacementLayer.NONE) {
+            if (!value.HasValue || compDRCGroup1 == null || compDRCGroup2 == null || placementLayer == PlacementLayer.UNKNOWN) {
                 LogWarning(String.Format("compDRCGroupClearance node has incorrect format: {0}.", compDRCGroupClearanceNode));
                 return null;
             }
@@ -639,18 +639,18 @@ namespace SDKImporter.Zuken.CR5000.PCB {
                                 // Element names that do not map to a RuleElement are skipped
                                 // without a warning. The pair-count check below can still reject
                                 // the rule.
-                                if (element != RuleElement.NONE) {
+                                if (element != RuleElement.UNKNOWN) {
                                     clearanceRule.Elements.Add(element);
                                 }
                             }
                             break;
                         case 3: {
                                 RuleElement element = StrToRuleElement(GetNodeValue(child, 1));
-                                if (element != RuleElement.NONE) {
+                                if (element != RuleElement.UNKNOWN) {
                                     clearanceRule.Elements.Add(element);
                                 }
                                 element = StrToRuleElement(GetNodeValue(child, 2));
-                                if (element != RuleElement.NONE) {
+                                if (element != RuleElement.UNKNOWN) {
                                     clearanceRule.Elements.Add(element);
                                 }
                             }
@@ -673,7 +673,7 @@ namespace SDKImporter.Zuken.CR5000.PCB {
             // A clearance must pair exactly two sides in total. These can be two elements, two
             // padstacks, or one of each. For example, a one-element node plus one padstack gives 1
             // + 1 = 2.
-            if (!clearanceRule.Value.HasValue || clearanceRule.Type == RuleType.NONE || clearanceRule.Elements.Count + clearanceRule.Padstacks.Count != 2) {
+            if (!clearanceRule.Value.HasValue || clearanceRule.Type == RuleType.UNKNOWN || clearanceRule.Elements.Count + clearanceRule.Padstacks.Count != 2) {
                 LogWarning(String.Format("Cannot import clearance rule from {0} because it has incorrect format.", clearanceNode));
                 return null;
             }

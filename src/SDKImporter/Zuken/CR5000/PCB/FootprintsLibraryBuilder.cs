@@ -1,7 +1,6 @@
 using CRLib.PCB;
 using EDIF;
 using SDKImporter.Common;
-using SDKImporter.Zuken.CR5000.CommonObjects;
 using System;
 using System.Linq;
 
@@ -538,8 +537,8 @@ namespace SDKImporter.Zuken.CR5000.PCB
                 else if (child.NameIs("type"))
                 {
                     padstack.PadstackType = this.StrToFootprintPadstackType(this.GetNodeValue(child, 1));
-                    // An unknown type is kept as Unknown and the padstack is still built.
-                    if (padstack.PadstackType == FootprintPadstackType.Unknown) { base.LogWarning("Padstack type is unknown."); }
+                    // An unknown type is kept as UNKNOWN and the padstack is still built.
+                    if (padstack.PadstackType == FootprintPadstackType.UNKNOWN) { base.LogWarning("Padstack type is unknown."); }
                 }
                 else if (child.NameIs("throughMode"))
                 {

@@ -47,8 +47,8 @@ namespace SDKImporter.Zuken.CR5000.PCB
             // The unit must be resolved by this point, or the whole import stops with
             // ZukenException. An absent unit node leaves Document.Unit at its prior value, so the
             // import passes only if the unit was already set. A unit string that StrToUnit maps to
-            // Undefined fails the same way.
-            if (Document.Unit == Unit.Undefined)
+            // UNKNOWN fails the same way.
+            if (Document.Unit == CRUnit.UNKNOWN)
             {
                 throw new ZukenException("Unknown units of document.");
             }
@@ -71,9 +71,11 @@ namespace SDKImporter.Zuken.CR5000.PCB
         private void CreateSystemLayers()
         {
             // Enum.GetValues returns the members sorted by their underlying numeric value. One
-            // system layer is added per member, in that order.
+            // system layer is added per member except UNKNOWN, in that order.
             foreach (SystemLayerType type in Enum.GetValues(typeof(SystemLayerType)))
             {
+                if (type == SystemLayerType.UNKNOWN)
+                    continue;
                 var layer = new PCBSystemLayer(type);
                 Document.Layers.Add(layer);
             }
@@ -93,8 +95,8 @@ namespace SDKImporter.Zuken.CR5000.PCB
                     var type = StrToFootprintLayerType(typeStr);                    
 
                     // An unrecognized type only produces a warning. The layer is still added, with
-                    // FootprintLayerType.Undefined.
-                    if (type == FootprintLayerType.Undefined)
+                    // FootprintLayerType.UNKNOWN.
+                    if (type == FootprintLayerType.UNKNOWN)
                     {
                         LogWarning("Unknown type of footprint layer.");
                     }
@@ -117,7 +119,7 @@ namespace SDKImporter.Zuken.CR5000.PCB
         protected bool TryProcessNodeAsObjectProperty(EDIFNode node, PCBObject obj)
         {
             var propertyType = StrToPropertyType(node.Name, false);
-            if (propertyType == PropertyType.Undefined)
+            if (propertyType == PropertyType.UNKNOWN)
             {
                 return false;
             }
@@ -793,7 +795,7 @@ namespace SDKImporter.Zuken.CR5000.PCB
             // An arc is kept only when direction, radius, begin, end and center were all read.
             // Otherwise it is null, and FillVertexListFromNode skips it with a warning instead of
             // storing a partial arc.
-            if (arc.Direction == ArcDirection.Undefined || !arc.R.HasValue ||
+            if (arc.Direction == ArcDirection.UNKNOWN || !arc.R.HasValue ||
                 arc.Begin == null || arc.End == null || arc.Center == null)
             {
                 return null;
@@ -1293,7 +1295,7 @@ namespace SDKImporter.Zuken.CR5000.PCB
                 if (child.NameIs("arrowDir"))
                 {
                     dimension.ArrowDir = StrToArrowDir(GetNodeValue(child, 1));
-                    if (dimension.ArrowDir == ArrowDir.Undefined)
+                    if (dimension.ArrowDir == DimArrowDir.UNKNOWN)
                     {
                         LogWarning("Cannot parse arrowDir of dimension.");
                     }
