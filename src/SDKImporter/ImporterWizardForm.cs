@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Windows.Forms;
 using DXP;
-using Altium.Controls;
 
 namespace SDKImporter
 {

@@ -67,6 +67,23 @@ namespace CRLib.SCH
     #region Property
 
     /// <summary>
+    /// A named text value, shown on the sheet when StringDisplay is set.
+    /// </summary>
+    internal class SCHProperty
+    {
+        public string Name { get; private set; }
+
+        public string Value { get; set; }
+
+        public StringDisplay StringDisplay { get; set; }
+
+        public SCHProperty(string name)
+        {
+            Name = name;
+        }
+    }
+
+    /// <summary>
     /// <see cref="SCHProperty"/> list where items are indexed by their lower-case name.
     /// </summary>
     internal class SCHPropertyList : Dictionary<string, SCHProperty>
@@ -712,6 +729,21 @@ namespace CRLib.SCH
     {
         public int GroupNo { get; set; }
 
+        public SchFigureGroupType FigureGroupType { get; set; }
+
+        public int? TextHeight { get; set; }
+
+        public bool? Visible { get; set; }
+
+        public int? Color { get; set; }
+
+        public int? PathWidth { get; set; }
+
+        public SCHFigureGroup()
+            : base(0)
+        {
+        }
+
         public SCHFigureGroup(int tag, int groupNo)
             : base(tag)
         {
@@ -722,15 +754,23 @@ namespace CRLib.SCH
         public SCHFigureGroup DeepCopy()
         {
             // Keeps the same Tag, so the copy and the original can both be found by FindByTag.
+            // Every other field is a value type, nullable or a string, so the copy is fully
+            // independent of the original.
             SCHFigureGroup newInst = new SCHFigureGroup(Tag, GroupNo);
             newInst.Name = Name;
+            newInst.FigureGroupType = FigureGroupType;
+            newInst.TextHeight = TextHeight;
+            newInst.Visible = Visible;
+            newInst.Color = Color;
+            newInst.PathWidth = PathWidth;
             return newInst;
         }
         #endregion
     }
 
     /// <summary>
-    /// A list of figure groups, kept unique by name using SameText.
+    /// A list of figure groups, kept unique by name using SameText, or by group type for groups
+    /// without a name.
     /// </summary>
     internal class SCHFigureGroupList : List<SCHFigureGroup>
     {
@@ -741,15 +781,22 @@ namespace CRLib.SCH
         /// <param name="figureGroup"></param>
         public new void Add(SCHFigureGroup figureGroup)
         {
-            // On a name match, the existing object is updated in place, not swapped out.
-            // References already held to it stay valid and see the new Tag and GroupNo.
-            SCHFigureGroup figure = FindByName(figureGroup.Name);
+            // On a match, the existing object is updated in place, not swapped out.
+            // References already held to it stay valid and see the new values.
+            SCHFigureGroup figure = figureGroup.Name != null
+                ? FindByName(figureGroup.Name)
+                : this.FirstOrDefault(item => item.Name == null && item.FigureGroupType == figureGroup.FigureGroupType);
             if (figure == null)
                 base.Add(figureGroup);
             else
             {
                 figure.Tag = figureGroup.Tag;
                 figure.GroupNo = figureGroup.GroupNo;
+                figure.FigureGroupType = figureGroup.FigureGroupType;
+                figure.TextHeight = figureGroup.TextHeight;
+                figure.Visible = figureGroup.Visible;
+                figure.Color = figureGroup.Color;
+                figure.PathWidth = figureGroup.PathWidth;
             }
         }
 
@@ -765,6 +812,14 @@ namespace CRLib.SCH
         public SCHFigureGroup FindByTag(int tag)
         {
             return this.FirstOrDefault(item => item.Tag == tag);
+        }
+
+        /// <summary>
+        /// Returns the first group of this type, or null.
+        /// </summary>
+        public SCHFigureGroup FindByGroupType(SchFigureGroupType type)
+        {
+            return this.FirstOrDefault(item => item.FigureGroupType == type);
         }
     }
 

@@ -52,7 +52,7 @@ namespace SDKImporter.PCB
         }
 
         /// <summary>
-        /// Returns false for layers in any of the listed partitions and true for every other
+        /// Returns true for layers in any of the listed partitions and false for every other
         /// partition.
         /// </summary>
         public static bool IsEditable(this V7_Layer layer)
@@ -76,10 +76,10 @@ namespace SDKImporter.PCB
             var partition = layer.LayerPartition();
             if (editablePartitions.Contains(partition))
             {
-                return false;
+                return true;
             }
 
-            return true;
+            return false;
         }
 
         public static string DisplayText(this IV7_Layer layer)

@@ -1432,19 +1432,17 @@ namespace SDKImporter.Zuken.CR5000.PCB
                         }
                     }
                 }
-          
-                // A rule is added only once some clearance has filled it, so a unit with no usable
-                // clearance adds nothing.
-                if (!emptySame)
-                {
-                    AltiumBoard.AddPCBObject(rule1);
-                }
-                if (!emptyDifferent)
-                {
-                    AltiumBoard.AddPCBObject(rule2);
-                }
+            }
 
-
+            // A rule is added only once some clearance has filled it, so a unit with no usable
+            // clearance adds nothing.
+            if (!emptySame)
+            {
+                AltiumBoard.AddPCBObject(rule1);
+            }
+            if (!emptyDifferent)
+            {
+                AltiumBoard.AddPCBObject(rule2);
             }
         }
 
@@ -2518,12 +2516,11 @@ namespace SDKImporter.Zuken.CR5000.PCB
         }
 
         /// <summary>
-        /// Rule values are scaled by 100000 before AltiumCoord. For example, 0.254 becomes 25400
-        /// before conversion.
+        /// Rule values are lengths in the board's unit, like coordinates.
         /// </summary>
         private int AltiumValueByRuleValue(double value)
         {
-            return AltiumCoord(value*100000);
+            return AltiumCoord(value);
         }
 
         private IPCB_Rule FindExistingRuleByKind(TRuleKind ruleKind)

@@ -8,6 +8,7 @@ using SDKImporter.Common.Geometry;
 using CRLib.PCB;
 
 using EDP;
+using Utils = EDP.Utils;
 
 namespace SDKImporter.Zuken.CR5000.PCB
 {

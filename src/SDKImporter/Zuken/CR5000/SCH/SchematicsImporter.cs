@@ -10,12 +10,6 @@ namespace SDKImporter.Zuken.CR5000.SCH
     using CRLib.SCH;
 
     using DXP;
-    using DXP.EDP;
-
-    using EDP.SCH;
-    using EDP.SCH.Net;
-
-    using Importer_Zuken_CR5000;
 
     using LogReport;
 
@@ -2072,7 +2066,7 @@ namespace SDKImporter.Zuken.CR5000.SCH
             bool directionY1 = false;
             bool directionY2 = false;
 
-            CoordRect bound = null;
+            CRLib.CoordRect bound = null;
             // check that figure located on right, left, up or down
             foreach (SCHFigure figure in instance.View.Symbol.Figures)
             {
