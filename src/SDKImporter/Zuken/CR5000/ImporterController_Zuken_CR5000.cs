@@ -437,7 +437,7 @@ namespace SDKImporter.Zuken.CR5000
 
         public override object CreateLogReport(string argProjectPath)
         {
-            ILogReport logReport = new LogReport.LogReport(null);
+            ILogReport logReport = new LogReport.LogReport(projectManager.Options.ReportOption);
             logReport.Set_ProjectName(argProjectPath);
             logReport.AddMessage("Importer Log Report");
             

@@ -133,11 +133,10 @@ namespace SDKImporter.Zuken.CR5000
             ForcePassivePinTypes = PreferencesManager.ReadBool(sectionNameSCH, paramNameForcePassivePinTypes, true);
             RecognizePowerPorts = PreferencesManager.ReadBool(sectionNameSCH, paramNameRecognizePowerPorts, true);
             RecognizeProbes = PreferencesManager.ReadBool(sectionNameSCH, paramNameRecognizeProbes, true);
-            // Probe names are read from the SCH section but power port and test point names from
-            // the PCB section. SavePreferences writes power port names to SCH, so a saved power
-            // port list is not read back by this method.
+            // Probe and power port names are read from the SCH section, test point names from the
+            // PCB section, where SavePreferences writes them.
             ProbesNames = PreferencesManager.ReadString(sectionNameSCH, paramNameProbesNames, "TestSym");
-            PowerPortsNames = PreferencesManager.ReadString(sectionNamePCB, paramNamePowerPortsNames, "VCC;VDD;ANPOL;POT3;ground2;GND");
+            PowerPortsNames = PreferencesManager.ReadString(sectionNameSCH, paramNamePowerPortsNames, "VCC;VDD;ANPOL;POT3;ground2;GND");
             TestPointNames =  PreferencesManager.ReadString(sectionNamePCB, paramNameTestpointsNames, "ICT--POINT;C_TESTPOINT;C_PA");
             DontShowWarningTooManyMechanicalLayers = PreferencesManager.ReadBool(sectionNamePCB, paramNameDontShowWarningTooManyMechanicalLayers, false);
             FontName = PreferencesManager.ReadString(sectionNamePCB, paramNameFont, "Gill Sans MT Condensed");

@@ -342,6 +342,22 @@ namespace SDKImporter.Zuken.CR5000.PCB
             primitive.SetState_Net(altiumNet);
         }
 
+        /// <summary>
+        /// Copper of a source net joins the imported net of the same name as it is added.
+        /// </summary>
+        protected override void AddPrimitiveToContainer(IPCB_Primitive altiumContainer, IPCB_Primitive altiumPrimitive, PCBPrimitive zukenPrimitive)
+        {
+            base.AddPrimitiveToContainer(altiumContainer, altiumPrimitive, zukenPrimitive);
+            if (zukenPrimitive != null && zukenPrimitive.Net != null)
+            {
+                IPCB_Net altiumNet = AltiumNetByZukenNet(zukenPrimitive.Net);
+                if (altiumNet != null)
+                {
+                    SetNetToPrimitive(altiumPrimitive, altiumNet);
+                }
+            }
+        }
+
         protected override bool AltiumLayerByZukenLayer(PCBLayer zukenLayer, out IV7_Layer altiumLayer)
         {
             PCBLayer layer = zukenLayer;
