@@ -1,0 +1,79 @@
+using System.IO;
+using System.Text.RegularExpressions;
+using PCB;
+using SDKImporter.Zuken.CR5000;
+using Xunit;
+
+namespace SDKImporter.Tests
+{
+    public class PcbImportTests
+    {
+        [Fact]
+        public void FootprintLibraryImportsIntoALibraryDocumentOnTheMappedLayers()
+        {
+            var folder = TestHost.NewFolder();
+            var output = TestHost.Import(TestHost.Copy(folder, "lib.ftf", "lib.FTF"));
+            var library = TestHost.Output(output, "lib", "lib.PcbLib");
+
+            Assert.Contains("Footprint Pattern=\"FP_R\"", library);
+            Assert.Contains("Footprint Pattern=\"FP_DIP\"", library);
+            // 1.5 mm, 0.3 mm and 2.2 mm in host units of a ten-thousandth of a mil.
+            Assert.Contains("Pad Name=\"1\" Layer=\"Top Layer\" XLocation=-590551 YLocation=0", library);
+            Assert.Contains("Track X1=-866142 Y1=393701 X2=866142 Y2=393701 Width=59055 Layer=\"Top Overlay\"", library);
+            Assert.Contains("Pad Name=\"4\" Layer=\"Multi-Layer\" XLocation=1500000 YLocation=500000 Rotation=0 HoleSize=354331", library);
+            Assert.Contains("Arc XCenter=0 YCenter=984252 Radius=236220 StartAngle=180 EndAngle=0", library);
+            Assert.Contains("lib.PcbLib", File.ReadAllText(Path.Combine(output, "host.PrjPcb")));
+        }
+
+        [Fact]
+        public void ClockwiseArcIsTheOtherHalf()
+        {
+            var folder = TestHost.NewFolder();
+            var output = TestHost.Import(TestHost.Copy(folder, "lib.ftf", "lib.FTF", "(arc CCW", "(arc CW"));
+
+            Assert.Contains("Arc XCenter=0 YCenter=984252 Radius=236220 StartAngle=0 EndAngle=180", TestHost.Output(output, "lib", "lib.PcbLib"));
+        }
+
+        [Fact]
+        public void SavedLayerMapOverridesTheDefaultTarget()
+        {
+            var folder = TestHost.NewFolder();
+            var options = new ImporterOptions();
+            options.FootprintLayerMap["Footprint:SILK-A"] = new V7_Layer(TV6_Layer.eMechanical3);
+            var output = TestHost.Import(TestHost.Copy(folder, "lib.ftf", "lib.FTF"), options);
+            var library = TestHost.Output(output, "lib", "lib.PcbLib");
+
+            Assert.Contains("Y2=393701 Width=59055 Layer=\"Mechanical 3\"", library);
+            Assert.DoesNotContain("Top Overlay", library);
+        }
+
+        [Fact]
+        public void BoardImportsWithItsLibraryRulesNetsAndLog()
+        {
+            var folder = TestHost.NewFolder();
+            TestHost.Copy(folder, "lib.ftf", "board.FTF");
+            TestHost.Copy(folder, "rules.ruf", "board.RUF");
+            var output = TestHost.Import(TestHost.Copy(folder, "board.pcf", "board.PCF"));
+            var board = TestHost.Output(output, "board", "board.PcbDoc");
+
+            Assert.Contains("Pattern=\"FP_DIP\" SourceFootprintLibrary=\"board.PcbLib\"", board);
+            Assert.Contains("Text=\"U1\"", board);
+            // U1 sits on side B turned by 90 degrees; the track from the arc ends on its pin 4.
+            Assert.Contains("Pad Name=\"4\" Layer=\"Multi-Layer\" XLocation=11311024 YLocation=2437008", board);
+            Assert.Contains("Track X1=7086614 Y1=3937008 X2=11311024 Y2=2437008 Width=98425 Layer=\"Top Layer\" Net=\"VCC\"", board);
+            Assert.Contains("Arc XCenter=6299213 YCenter=3937008 Radius=787402 StartAngle=180 EndAngle=0 LineWidth=98425 Layer=\"Top Layer\" Net=\"VCC\"", board);
+            Assert.Contains("Via Layer=\"Multi-Layer\" Mode=ePadMode_Simple XLocation=7874016 YLocation=1574803 Size=629921 HoleSize=354331 LowLayer=\"Top Layer\" HighLayer=\"Bottom Layer\" Net=\"N1\"", board);
+            Assert.Contains("Region GeometricPolygon=[(0,7086614) (15748031,7086614) (15748031,8661417) (0,8661417)] Layer=\"Top Layer\" Net=\"GND\"", board);
+            Assert.Contains("Class MemberKind=eClassMember_Net Members=[\"VCC\" \"GND\"] SuperClass=False Name=\"NG_PWR\"", board);
+            Assert.Contains("Scope1Expression=\"(OnTop AND (InNetClass('NG_PWR')))\" Scope2Expression=\"(OnTop AND (InNetClass('NG_SIG')))\"", board);
+            // Each rule once, with its 0.2 mm clearance.
+            Assert.Single(Regex.Matches(board, "Name=\"Clearance DRU_STD \\(Different Net\\) DEFAULT\""));
+            Assert.Contains("Clearance[eTrackObjectClearance,eTrackObjectClearance]=78740", board);
+            Assert.Contains("Footprint Pattern=\"FP_R\"", TestHost.Output(output, "board", "board.PcbLib"));
+
+            var log = TestHost.Output(output, "board", "board.PrjPcb.LOG");
+            Assert.Contains("Section : Import Document - ", log);
+            Assert.DoesNotContain("Error:", log);
+        }
+    }
+}

@@ -1,0 +1,77 @@
+using System.IO;
+using System.Linq;
+using CRLib.SCH;
+using PCB;
+using Xunit;
+
+namespace SDKImporter.Tests
+{
+    public class SchematicsTests
+    {
+        [Fact]
+        public void SchematicBuildsPagesInstancesNetsAndPorts()
+        {
+            var folder = TestHost.NewFolder();
+            ILogReport report;
+            var project = TestHost.Load(out report, TestHost.Copy(folder, "design.eds", "design.EDS"));
+            var document = project.Documents.OfType<SCHDocument>().Single();
+
+            Assert.Equal(new[] { 0, 0, 0 }, TestHost.Status(report));
+            var cells = document.Libraries.Values.Single().Cells;
+            Assert.Same(cells["TOP"], document.DesignRoot);
+            var symbol = cells["RES"].View.Symbol;
+            Assert.Equal(2, symbol.PortImplementations.Count);
+
+            var page = cells["TOP"].View.Pages.Single();
+            Assert.Equal(new[] { "U1", "U2", "GND" }, page.Instances.Select(instance => instance.Rename));
+            Assert.Equal("R10", page.Instances[0].ComponentName);
+            Assert.Same(cells["RES"].View, page.Instances[1].View);
+            Assert.Equal(SchOrientation.R0, page.Instances[1].Transform.Orientation);
+
+            var net = page.Nets.Single();
+            Assert.Equal("SIG", net.Rename);
+            Assert.Equal(new[] { "P2 U1", "P1 U2" }, net.Joined.Select(pair => pair.PortRef + " " + pair.InstanceRef));
+            Assert.Equal(3, ((PathGeometry)net.Figure.Geometries.Single()).PointList.Count);
+            Assert.Equal(200, net.Figure.FigureGroup.PathWidth);
+
+            var port = page.PortImplementations.Single();
+            Assert.Equal("IN", port.Name);
+            Assert.Equal(SchPortDirection.INPUT, cells["TOP"].View.Ports.Values.Single().Direction);
+        }
+
+        [Fact]
+        public void SchematicImportsSheetsWithPartsPowerPortWiresAndALibrary()
+        {
+            var folder = TestHost.NewFolder();
+            var output = TestHost.Import(TestHost.Copy(folder, "design.eds", "design.EDS"));
+            var sheet = TestHost.Output(output, "design", "TOP_page_PAGE1.SchDoc");
+
+            Assert.Equal(2, sheet.Split('\n').Count(line => line.StartsWith("  Component ")));
+            Assert.Contains("Parameter Name=\"Designator\" Text=\"R2\"", sheet);
+            // The wire of the net runs from pin 2 of R1 to pin 1 of R2, and the net label names it.
+            Assert.Contains("Location=(14000000,20000000) Orientation=e0Degrees Designator=\"2\"", sheet);
+            Assert.Contains("Location=(26000000,20000000) Orientation=e180Degrees Designator=\"1\"", sheet);
+            Assert.Contains("Wire Vertices=[(14000000,20000000) (26000000,20000000)]", sheet);
+            Assert.Contains("NetLabel Text=\"SIG\"", sheet);
+            Assert.Contains("PowerObject Style=ePowerGndPower ShowNetName=True OwnerPartId=1 Text=\"GND\"", sheet);
+
+            var library = TestHost.Output(output, "design", "design.SchLib");
+            Assert.Single(library.Split('\n'), line => line.StartsWith("  Component "));
+            Assert.Contains("DesignItemId=\"R10\"", library);
+            var project = File.ReadAllText(Path.Combine(output, "host.PrjPcb"));
+            Assert.Contains("TOP_page_PAGE1.SchDoc", project);
+            Assert.Contains("design.SchLib", project);
+        }
+
+        [Fact]
+        public void NetWithAnArrayBecomesABus()
+        {
+            var folder = TestHost.NewFolder();
+            var output = TestHost.Import(TestHost.Copy(folder, "design.eds", "design.EDS",
+                "(net (rename N1 ", "(net (array (rename N1 ",
+                "(origin (pt 50800 52070)))))", "(origin (pt 50800 52070))))) 4)"));
+
+            Assert.Contains("Bus Vertices=[(14000000,20000000) (26000000,20000000)]", TestHost.Output(output, "design", "TOP_page_PAGE1.SchDoc"));
+        }
+    }
+}
