@@ -40,11 +40,19 @@ namespace SDKImporter.Tests
             var folder = TestHost.NewFolder();
             var options = new ImporterOptions();
             options.FootprintLayerMap["Footprint:SILK-A"] = new V7_Layer(TV6_Layer.eMechanical3);
-            var output = TestHost.Import(TestHost.Copy(folder, "lib.ftf", "lib.FTF"), options);
-            var library = TestHost.Output(output, "lib", "lib.PcbLib");
+            options.SavePreferences();
+            try
+            {
+                var output = TestHost.Import(TestHost.Copy(folder, "lib.ftf", "lib.FTF"));
+                var library = TestHost.Output(output, "lib", "lib.PcbLib");
 
-            Assert.Contains("Y2=393701 Width=59055 Layer=\"Mechanical 3\"", library);
-            Assert.DoesNotContain("Top Overlay", library);
+                Assert.Contains("Y2=393701 Width=59055 Layer=\"Mechanical 3\"", library);
+                Assert.DoesNotContain("Top Overlay", library);
+            }
+            finally
+            {
+                new Preferences.PreferencesManager("", "Importer_Zuken").WriteString("FootprintLayerMap", "Footprint:SILK-A", null);
+            }
         }
 
         [Fact]
