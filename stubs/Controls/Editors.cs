@@ -113,6 +113,11 @@ namespace DevExpress.XtraEditors
         public LabelControl()
         {
             Appearance = new AppearanceObject(this);
+            System.EventHandler fitHeight = delegate { FitHeight(); };
+            TextChanged += fitHeight;
+            FontChanged += fitHeight;
+            SizeChanged += fitHeight;
+            PaddingChanged += fitHeight;
         }
 
         public AppearanceObject Appearance { get; private set; }
@@ -124,13 +129,24 @@ namespace DevExpress.XtraEditors
         public LabelAutoSizeMode AutoSizeMode
         {
             get { return autoSizeMode; }
-            set { autoSizeMode = value; AutoSize = value == LabelAutoSizeMode.Horizontal; }
+            set { autoSizeMode = value; AutoSize = value == LabelAutoSizeMode.Horizontal; FitHeight(); }
         }
 
         public LineLocation LineLocation
         {
             get { return lineLocation; }
             set { lineLocation = value; Invalidate(); }
+        }
+
+        /// <summary>
+        /// In Vertical mode the height follows the text, wrapped within the width, and the padding.
+        /// </summary>
+        private void FitHeight()
+        {
+            if (autoSizeMode == LabelAutoSizeMode.Vertical)
+            {
+                Height = TextRenderer.MeasureText(Text, Font, new Size(Width - Padding.Horizontal, 0), TextFormatFlags.WordBreak).Height + Padding.Vertical;
+            }
         }
 
         protected override void OnPaint(PaintEventArgs e)

@@ -52,13 +52,21 @@ namespace SDKImporter.Tests
             var form = ((OptionsPage)module.CreateOptionsPage("ZukenCR5000")).Form;
             var events = (CheckBox)form.Controls.Find("checkBoxLogEvents", true).Single();
             var powerPorts = (TextEdit)form.Controls.Find("textBoxPowerPortsNames", true).Single();
+            var fonts = (ComboBox)form.Controls.Find("comboBoxFonts", true).Single();
             try
             {
+                form.LoadSettings();
                 form.SetDefaultState();
+                fonts.SelectedIndex = 0;
                 form.SaveSettings();
                 form.LoadSettings();
                 Assert.False(form.GetModified());
                 Assert.False(events.Checked);
+
+                fonts.SelectedIndex = 1;
+                Assert.True(form.GetModified());
+                form.SaveSettings();
+                Assert.Equal(fonts.SelectedItem, new ImporterOptions().FontName);
 
                 events.Checked = true;
                 powerPorts.Text = "VCC;VBAT";
@@ -73,6 +81,7 @@ namespace SDKImporter.Tests
             finally
             {
                 form.SetDefaultState();
+                fonts.SelectedIndex = -1;
                 form.SaveSettings();
             }
         }

@@ -92,7 +92,7 @@ namespace SDKImporter.Tests
             var project = TestHost.Load(out report,
                 TestHost.Copy(folder, "board.pcf", "board.PCF"),
                 TestHost.Copy(folder, "lib.ftf", "board.FTF"),
-                TestHost.Copy(folder, "rules.ruf", "board.RUF"));
+                TestHost.Copy(folder, "rules.ruf", "other.RUF"));
             var board = project.Documents.OfType<PCBBoard>().Single();
             var library = project.Documents.OfType<PCBFootprintLibrary>().Single();
 

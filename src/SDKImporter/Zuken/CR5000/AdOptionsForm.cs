@@ -475,7 +475,7 @@ namespace SDKImporter.Zuken.CR5000
                 defaultFontNameString = this.optionsStorage.FontName;
             }
 
-            return this.optionsStorage.FontName == defaultFontNameString;
+            return this.comboBoxFonts.SelectedItem as String == defaultFontNameString;
         }
 
         /// <summary>

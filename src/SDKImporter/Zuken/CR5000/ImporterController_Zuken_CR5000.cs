@@ -356,13 +356,14 @@ namespace SDKImporter.Zuken.CR5000
                     fullLoadStatus.PercentInc(1);
                 }
                 // A rules document is linked to the board with the same output name, so foo.RUF
-                // pairs with foo.PCF. Boards renamed with a (n) suffix do not match, and a failed
-                // rules build links nothing.
+                // pairs with foo.PCF; a rules file of another name, joined to a board's import, is
+                // linked to that board when it has no rules yet. A failed rules build links nothing.
                 if (res) {
                     var drDoc = drBuilder.Document as PCBDesignRulesDocument;
                     // The rules must be linked before the board builder runs, which the phase
                     // order above guarantees.
-                    var boardDoc = projectManager.Project.FindDocument(drDoc.DstFileName, typeof(PCBBoard)) as PCBBoard;
+                    var boardDoc = (projectManager.Project.FindDocument(drDoc.DstFileName, typeof(PCBBoard)) ??
+                                    projectManager.Project.Documents.OfType<PCBBoard>().FirstOrDefault(board => board.DesignRules == null)) as PCBBoard;
                     if (boardDoc != null) {
                         boardDoc.DesignRules = drDoc;
                     }
