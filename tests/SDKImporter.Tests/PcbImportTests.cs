@@ -35,6 +35,23 @@ namespace SDKImporter.Tests
         }
 
         [Fact]
+        public void DashedLinesKeepTheBlankOverACornerAndDrawShortAndClockwiseArcs()
+        {
+            var folder = TestHost.NewFolder();
+            var output = TestHost.Import(TestHost.Copy(folder, "lib.ftf", "lib.FTF", "(vertex (pt -2.2 1 (width 0.15)) (pt 2.2 1) (pt 2.2 -1) (pt -2.2 -1) (pt -2.2 1))",
+                "(type DASH) (dashLine (dash 1) (blank 1)) (vertex (pt 0 0 (width 0.1)) (pt 1.5 0) (pt 1.5 3)))))"
+                + " (line (geometry (line (type DASH) (dashLine (dash 2) (blank 1)) (vertex (pt 0 0) (pt 0.5 0) (arc CCW (r 0.5) (begin (pt 0.5 0)) (center 0.5 0.5) (end (pt 1 0.5))) (pt 1 3)))))"
+                + " (line (geometry (line (type DASH) (dashLine (dash 1) (blank 1)) (vertex (pt 0 1) (arc CW (r 1) (begin (pt 0 1)) (center 0 0) (end (pt 1 0))))"));
+            var library = TestHost.Output(output, "lib", "lib.PcbLib");
+
+            // The 0.5 mm of blank left at the corner comes first, then a 1 mm dash.
+            Assert.Contains("Track X1=590551 Y1=196850 X2=590551 Y2=590551", library);
+            Assert.Contains("Arc XCenter=196850 YCenter=196850 Radius=196850 StartAngle=270 EndAngle=0", library);
+            // The first 1 mm dash of the clockwise quarter runs from its begin at 90 degrees.
+            Assert.Matches("Radius=393701 StartAngle=32\\.70\\d* EndAngle=90 ", library);
+        }
+
+        [Fact]
         public void SavedLayerMapOverridesTheDefaultTarget()
         {
             var folder = TestHost.NewFolder();
@@ -82,6 +99,18 @@ namespace SDKImporter.Tests
             var log = TestHost.Output(output, "board", "board.PrjPcb.LOG");
             Assert.Contains("Section : Import Document - ", log);
             Assert.DoesNotContain("Error:", log);
+        }
+
+        [Fact]
+        public void BlindViaPlacedBeforeAThroughViaLeavesItsRoutingViaStyleRule()
+        {
+            var folder = TestHost.NewFolder();
+            TestHost.Copy(folder, "lib.ftf", "board.FTF", "(padstack \"PS_TH\" (type PIN)", "(padstack \"PS_BV\" (type VIA) (throughMode NONTHROUGH)"
+                + " (padSet (footLayer \"SIGNAL-A\") (connect (pad \"P_CIR\"))) (hole (footLayer \"HOLE\") (geometry (circle 0.45 (pt 0 0))))) (padstack \"PS_TH\" (type PIN)");
+            var output = TestHost.Import(TestHost.Copy(folder, "board.pcf", "board.PCF", "(padstack (padstackGroup \"STD\" (padstack \"PS_TH\")) (pt 20 4)",
+                "(padstack (padstackGroup \"STD\" (padstack \"PS_BV\")) (pt 5 5) (net \"N2\") (from 1) (to 2) (connect 1) (connect 2)) (padstack (padstackGroup \"STD\" (padstack \"PS_TH\")) (pt 20 4)"));
+
+            Assert.Contains("Name=\"RoutingVias_PS_TH\"", TestHost.Output(output, "board", "board.PcbDoc"));
         }
     }
 }

@@ -64,6 +64,25 @@ namespace SDKImporter.Tests
         }
 
         [Fact]
+        public void PowerSymbolsPointLikeTheirGraphicAndALabelPastAWireEndLandsOnIt()
+        {
+            var folder = TestHost.NewFolder();
+            var output = TestHost.Import(TestHost.Copy(folder, "design.eds", "design.EDS",
+                "    (cell TOP", "(cell VCC (view SYM (interface (port (rename P1 \"1\")) (symbol (figure GRAPHIC (circle (pt -1270 0) (pt 1270 0)))"
+                    + " (portImplementation P1 (connectLocation (figure WIRE (dot (pt 0 0))))))))) (cell TOP",
+                "            (net (rename N1", "(instance (rename V1 \"V1\") (viewRef SYM (cellRef VCC (libraryRef LIB))) (transform (orientation R0) (origin (pt 101600 101600))))"
+                    + " (instance (rename V2 \"V2\") (viewRef SYM (cellRef RES (libraryRef LIB))) (transform (orientation MX) (origin (pt 127000 101600))) (property comp (string \"VCC\"))) (net (rename N1",
+                "(origin (pt 50800 52070))", "(origin (pt 71120 52070))"));
+            var sheet = TestHost.Output(output, "design", "TOP_page_PAGE1.SchDoc");
+
+            // The symbol centred on its pin sits at its origin; the RES placed as VCC under MX
+            // keeps pointing right (no Orientation, that is e0Degrees) like the RES parts.
+            Assert.Contains("Text=\"V1\" Color=1800 Location=(40000000,40000000) UniqueId=", sheet);
+            Assert.Contains("Text=\"VCC\" Color=1800 Location=(46000000,40000000) UniqueId=", sheet);
+            Assert.Contains("NetLabel Text=\"SIG\" Justification=eJustify_BottomCenter Location=(26000000,20000000)", sheet);
+        }
+
+        [Fact]
         public void NetWithAnArrayBecomesABus()
         {
             var folder = TestHost.NewFolder();

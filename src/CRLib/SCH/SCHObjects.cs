@@ -230,10 +230,10 @@ namespace CRLib.SCH
                     }
                     else
                     {
-                        // A null result means no perpendicular foot was found on this segment, and
-                        // the segment adds no candidate.
+                        // A null result, or a foot on the line past either end of the segment,
+                        // adds no candidate.
                         Pt point = SDKImporter.Zuken.CR5000.SCH.SchematicsUtils.GetPerpendicularFromPtToLine(prevPoint, currentPoint, portLocation);
-                        if (point != null)
+                        if (point != null && (point.X - prevPoint.X) * (point.X - currentPoint.X) + (point.Y - prevPoint.Y) * (point.Y - currentPoint.Y) <= 0)
                         {
                             double distance = SDKImporter.Common.Geometry.GeometryUtils.GetDistanceBetweenPoints(point, portLocation);
                             if (distance < minDistance)

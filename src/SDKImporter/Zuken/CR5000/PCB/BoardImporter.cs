@@ -945,9 +945,7 @@ namespace SDKImporter.Zuken.CR5000.PCB
             bool imported = true;
             foreach (PCBAbstractDimension dimension in dimensions)
             {
-                // Because of the short-circuit, once one dimension fails the remaining ones are
-                // not imported, but each is still logged as imported.
-                imported = imported && ImportDimension(pcbContainer, dimension, component);
+                imported = ImportDimension(pcbContainer, dimension, component) && imported;
                 (logSection as IZukenLogSection).AddEvent("'{0}' was imported.", dimension);
             }
             return imported;
@@ -1971,11 +1969,10 @@ namespace SDKImporter.Zuken.CR5000.PCB
             //That's why we will be assuming, that all pads are circles.
             foreach (PCBFootprintPadstack padstack in footprintPadstacks)
             {
-                // The first padstack without a hole, or one that is not through, ends the whole
-                // method. Padstacks after it get no via style rule.
+                // A padstack without a hole, or one that is not through, gets no via style rule.
                 if (padstack.Hole == null || padstack.ThroughMode != FootprintPadstackThroughMode.THROUGH)
                 {
-                    return;
+                    continue;
                 }
 
                 //we should select just same named pads. Because Altium does not understand non-concentric padstacks. Zuken does.

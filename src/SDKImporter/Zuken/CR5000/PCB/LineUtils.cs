@@ -160,16 +160,25 @@ namespace SDKImporter.Zuken.CR5000.PCB
             double xCoef = dX / dTotal;
             double yCoef = dY / dTotal;
 
-            // The begin point is always written first, even when the carried offset means it falls
-            // inside a blank.
+            // A blank still owed from the previous segment is skipped first, so the first dash
+            // starts after it; a segment no longer than that blank draws nothing and passes the
+            // rest of the blank on.
+            if (offset > 0)
+            {
+                if (offset >= dTotal)
+                {
+                    return offset - dTotal;
+                }
+                begin = new Pt(begin.X + offset * xCoef, begin.Y + offset * yCoef);
+                offset = 0;
+            }
             vertextList.Add(begin);
             Pt lastPt = begin;
 
             double minX = Math.Min(begin.X, end.X), maxX = Math.Max(begin.X, end.X);
             double minY = Math.Min(begin.Y, end.Y), maxY = Math.Max(begin.Y, end.Y);
             // The carried offset is added to the first dash: a negative value (the part of a dash
-            // already drawn on the previous segment) shortens it, and a positive value (blank
-            // still owed) pushes the first dash end further along.
+            // already drawn on the previous segment) shortens it.
             double currentLength = dashLine.Dash.Value + offset;
             bool isLastDash = true;
 
@@ -243,18 +252,22 @@ namespace SDKImporter.Zuken.CR5000.PCB
             Condition.Check(arc.R.HasValue, "Arc radius is undefined.");
 
             ArcCalculator arcCalculator = new ArcCalculator(arc);
+            // The dashes run from Begin in the arc's direction. A clockwise arc is walked with its
+            // angles negated (mirrored about the centre), so adding angles still sweeps it, and
+            // sign turns them back into points.
+            double sign = arc.Direction == ArcDirection.CW ? -1 : 1;
 
             Pt arcBeginPoint = arc.Begin;
 
-            double startAngle = arcCalculator.AngleBegin;
+            double startAngle = sign * GeometryUtils.CartesianAngle(arc.Begin.X - arcCalculator.Center.X, arc.Begin.Y - arcCalculator.Center.Y);
+            double arcEndAngle = sign * GeometryUtils.CartesianAngle(arc.End.X - arcCalculator.Center.X, arc.End.Y - arcCalculator.Center.Y);
             // The end angle is unwrapped to lie above the start angle so sweeping
             // counter-clockwise by adding angles reaches it; e.g. begin 350 and end 10 becomes an
             // end of 370.
-            double endAngle = (arcCalculator.AngleEnd <= startAngle) ? (arcCalculator.AngleEnd + 360) : (arcCalculator.AngleEnd);
+            double endAngle = (arcEndAngle <= startAngle) ? (arcEndAngle + 360) : (arcEndAngle);
             double currentLength = dashLine.Dash.Value + offset;
-            // Unlike the straight case this starts false, so an arc too short for its first dash
-            // emits no closing piece and returns the unused blank.
-            bool isLastDash = false;
+            // As in the straight case, an arc too short for its first dash is drawn whole.
+            bool isLastDash = true;
 
             while (true)
             {
@@ -271,15 +284,15 @@ namespace SDKImporter.Zuken.CR5000.PCB
                 currentLength = dashLine.Dash.Value;
 
                 double x = arc.R.Value * Math.Cos(Utils.DegreesToRadians(startAngle)) + arcCalculator.Center.X;
-                double y = arc.R.Value * Math.Sin(Utils.DegreesToRadians(startAngle)) + arcCalculator.Center.Y;
+                double y = sign * arc.R.Value * Math.Sin(Utils.DegreesToRadians(startAngle)) + arcCalculator.Center.Y;
 
                 Pt arcEndPoint = new Pt(x, y);
 
-                // Each dash piece is built counter-clockwise from the growing start angle, so
-                // pieces follow the direction of the unwrapped angles.
+                // Each dash piece keeps the arc's direction, so pieces follow the growing start
+                // angle.
                 Arc newArc = new CRLib.PCB.Arc()
                 {
-                    Direction = ArcDirection.CCW,
+                    Direction = arc.Direction,
                     Begin = arcBeginPoint,
                     End = arcEndPoint,
                     PhysicalCenter = arcCalculator.Center,
@@ -301,17 +314,10 @@ namespace SDKImporter.Zuken.CR5000.PCB
 
 
                 double xc = arc.R.Value * Math.Cos(Utils.DegreesToRadians(startAngle)) + arcCalculator.Center.X;
-                double yc = arc.R.Value * Math.Sin(Utils.DegreesToRadians(startAngle)) + arcCalculator.Center.Y;
+                double yc = sign * arc.R.Value * Math.Sin(Utils.DegreesToRadians(startAngle)) + arcCalculator.Center.Y;
 
                 arcBeginPoint = new Pt(xc, yc);
                 isLastDash = true;
-            }
-
-            // Only a list with nothing in it at all gets the whole arc; a list that already holds
-            // earlier dashes does not.
-            if (vertextList.Any() == false)
-            {
-                vertextList.Add(arc);
             }
 
             // calculate remaining length
@@ -327,7 +333,7 @@ namespace SDKImporter.Zuken.CR5000.PCB
             {
                 Arc newArc = new CRLib.PCB.Arc()
                 {
-                    Direction = ArcDirection.CCW,
+                    Direction = arc.Direction,
                     Begin = arcBeginPoint,
                     End = arc.End,
                     PhysicalCenter = arcCalculator.Center,

@@ -1112,18 +1112,21 @@ namespace SDKImporter.Zuken.CR5000.SCH
                     case SchOrientation.R270:
                         ISch_GraphicalObjectHelper.RotateBy90(obj, origin, ImporterUtils.CombineRotations(TRotationBy90.e270Degrees, additionalRotation));
                         break;
+                    // Power objects are never mirrored here; a mirror is expressed as the rotation
+                    // reflected by 180 degrees instead, then turned by the opposite of the turn that
+                    // other objects get before their mirror (180 for MX, 270 for MXR90).
                     case SchOrientation.MX:
+                        additionalRotation = ImporterUtils.SubtractRotation(TRotationBy90.e180Degrees, additionalRotation);
                         ISch_GraphicalObjectHelper.RotateBy90(obj, origin, ImporterUtils.CombineRotations(TRotationBy90.e180Degrees, additionalRotation));
                         break;
-                    // Power objects are never mirrored here; a mirror is expressed as the rotation
-                    // reflected by 180 degrees instead.
                     case SchOrientation.MY:
                         // For mirroring we need to invert the rotation
                         additionalRotation = ImporterUtils.SubtractRotation(TRotationBy90.e180Degrees, additionalRotation);
                         ISch_GraphicalObjectHelper.RotateBy90(obj, origin, ImporterUtils.CombineRotations(TRotationBy90.e0Degrees, additionalRotation));
                         break;
                     case SchOrientation.MXR90:
-                        ISch_GraphicalObjectHelper.RotateBy90(obj, origin, ImporterUtils.CombineRotations(TRotationBy90.e90Degrees, additionalRotation));
+                        additionalRotation = ImporterUtils.SubtractRotation(TRotationBy90.e180Degrees, additionalRotation);
+                        ISch_GraphicalObjectHelper.RotateBy90(obj, origin, ImporterUtils.CombineRotations(TRotationBy90.e270Degrees, additionalRotation));
                         break;
                     case SchOrientation.MYR90:
                         // For mirroring we need to invert the rotation
@@ -2095,11 +2098,12 @@ namespace SDKImporter.Zuken.CR5000.SCH
             var symbLocY = (bound.Top + bound.Bottom) / 2D;
 
             // When the symbol centre sits exactly on the connection offset, no direction can be
-            // read, so the centre is shifted by the gap between the instance origin and the
-            // midpoint of the nearest net segment.
+            // read, so for a port symbol the centre is shifted by the gap between the instance
+            // origin and the midpoint of the nearest net segment; any other symbol, such as a power
+            // symbol centred on its pin, keeps rotation 0 at its origin.
             var isInvalidInstanceLocation = symbLocX == initialOffset.X && symbLocY == initialOffset.Y;
 
-            if (isInvalidInstanceLocation)
+            if (isInvalidInstanceLocation && instance.ParentPort != null)
             {
                 var page = instance.ParentPort.ParentPage;
                 Pt conLoc = instance.ParentPort.ConnectLocation;
