@@ -127,19 +127,6 @@ namespace DXP
         {
             return GetModifiedImpl();
         }
-
-        /// <summary>
-        /// Drops the changes made in the controls since the settings were last loaded or stored.
-        /// </summary>
-        public void CancelChanges()
-        {
-            ClearModified();
-        }
-
-        public int GetNotificationCode()
-        {
-            return GetNotificationCodeImpl();
-        }
     }
 
     public abstract class OptionsFormDataManager : IOptionsFormDataManager

@@ -314,7 +314,6 @@ namespace PCB
         void SetState_BotYSize(int value);
         void SetState_BotShape(TShape shape);
         void SetState_HoleSize(int value);
-        void SetState_Plated(bool value);
         void SetState_Mode(TPadMode mode);
         void SetState_Rotation(double value);
     }

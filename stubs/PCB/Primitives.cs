@@ -270,11 +270,6 @@ namespace PCB
             Set("HoleSize", value);
         }
 
-        public void SetState_Plated(bool value)
-        {
-            Set("Plated", value);
-        }
-
         public void SetState_Mode(TPadMode mode)
         {
             Set("Mode", mode);
