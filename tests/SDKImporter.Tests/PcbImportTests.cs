@@ -35,20 +35,33 @@ namespace SDKImporter.Tests
         }
 
         [Fact]
-        public void DashedLinesKeepTheBlankOverACornerAndDrawShortAndClockwiseArcs()
+        public void DashedLinesCarryDashesAndBlanksOverShortSegmentsCornersAndArcsAndSmallCornersRound()
         {
             var folder = TestHost.NewFolder();
             var output = TestHost.Import(TestHost.Copy(folder, "lib.ftf", "lib.FTF", "(vertex (pt -2.2 1 (width 0.15)) (pt 2.2 1) (pt 2.2 -1) (pt -2.2 -1) (pt -2.2 1))",
                 "(type DASH) (dashLine (dash 1) (blank 1)) (vertex (pt 0 0 (width 0.1)) (pt 1.5 0) (pt 1.5 3)))))"
-                + " (line (geometry (line (type DASH) (dashLine (dash 2) (blank 1)) (vertex (pt 0 0) (pt 0.5 0) (arc CCW (r 0.5) (begin (pt 0.5 0)) (center 0.5 0.5) (end (pt 1 0.5))) (pt 1 3)))))"
-                + " (line (geometry (line (type DASH) (dashLine (dash 1) (blank 1)) (vertex (pt 0 1) (arc CW (r 1) (begin (pt 0 1)) (center 0 0) (end (pt 1 0))))"));
+                + " (line (geometry (line (type DASH) (dashLine (dash 1) (blank 1)) (vertex (pt 0 0 (width 0.1)) (pt 0.4 0) (pt 0.8 0) (pt 3 0)))))"
+                + " (line (geometry (line (type DASH) (dashLine (dash 1) (blank 1)) (vertex (pt 0 0 (width 0.1)) (pt 1.5 0) (arc CCW (r 1) (begin (pt 1.5 0)) (center 1.5 1) (end (pt 2.5 1)))))))"
+                + " (line (geometry (line (vertex (pt 0 0 (width 0.1)) (pt 2 0 (tarc YES (r 0.5))) (pt 2 2)))))"
+                + " (line (geometry (line (type DASH) (dashLine (dash 2) (blank 1)) (vertex (pt 0 0 (width 0.1)) (pt 0.5 0) (arc CCW (r 0.5) (begin (pt 0.5 0)) (center 0.5 0.5) (end (pt 1 0.5))) (pt 1 3)))))"
+                + " (line (geometry (line (type DASH) (dashLine (dash 1) (blank 1)) (vertex (pt 0 1 (width 0.1)) (arc CW (r 1) (begin (pt 0 1)) (center 0 0) (end (pt 1 0))))"));
             var library = TestHost.Output(output, "lib", "lib.PcbLib");
 
             // The 0.5 mm of blank left at the corner comes first, then a 1 mm dash.
             Assert.Contains("Track X1=590551 Y1=196850 X2=590551 Y2=590551", library);
+            // A dash open over short segments or a short arc ends 1 or 2 mm from its start.
+            Assert.Contains("Track X1=314961 Y1=0 X2=393701 Y2=0", library);
+            Assert.Contains("Track X1=787402 Y1=0 X2=1181102 Y2=0", library);
             Assert.Contains("Arc XCenter=196850 YCenter=196850 Radius=196850 StartAngle=270 EndAngle=0", library);
-            // The first 1 mm dash of the clockwise quarter runs from its begin at 90 degrees.
-            Assert.Matches("Radius=393701 StartAngle=32\\.70\\d* EndAngle=90 ", library);
+            Assert.Contains("Track X1=393701 Y1=196850 X2=393701 Y2=478190", library);
+            Assert.Contains("Track X1=393701 Y1=871890 X2=393701 Y2=1181102", library);
+            // An arc reached with 0.5 mm of blank owed skips it before its 1 mm dash.
+            Assert.Matches("Radius=393701 StartAngle=298\\.64\\d* EndAngle=355\\.94", library);
+            // The first 1 mm dash of the clockwise quarter runs from its begin at 90 degrees,
+            // with the width of the point the arc begins at.
+            Assert.Matches("Radius=393701 StartAngle=32\\.70\\d* EndAngle=90 LineWidth=39370 ", library);
+            // A 0.5 mm rounded corner bends outwards, its centre inside the corner.
+            Assert.Contains("Arc XCenter=590551 YCenter=196850 Radius=196850 StartAngle=270 EndAngle=360", library);
         }
 
         [Fact]

@@ -43,7 +43,8 @@ namespace SDKImporter.Tests
         public void SchematicImportsSheetsWithPartsPowerPortWiresAndALibrary()
         {
             var folder = TestHost.NewFolder();
-            var output = TestHost.Import(TestHost.Copy(folder, "design.eds", "design.EDS"));
+            var output = TestHost.Import(TestHost.Copy(folder, "design.eds", "design.EDS",
+                "(pt -5080 2540) (pt -5080 -2540))))", "(pt -5080 2540) (pt -5080 -2540))) (path (pointList (pt -10160 0) (pt -5080 0))))"));
             var sheet = TestHost.Output(output, "design", "TOP_page_PAGE1.SchDoc");
 
             Assert.Equal(2, sheet.Split('\n').Count(line => line.StartsWith("  Component ")));
@@ -58,6 +59,9 @@ namespace SDKImporter.Tests
             var library = TestHost.Output(output, "design", "design.SchLib");
             Assert.Single(library.Split('\n'), line => line.StartsWith("  Component "));
             Assert.Contains("DesignItemId=\"R10\"", library);
+            // Both shapes of the symbol's figure are drawn.
+            Assert.Contains("Line Location=(-2000000,1000000) Corner=(-2000000,-1000000)", library);
+            Assert.Contains("Line Location=(-4000000,0) Corner=(-2000000,0)", library);
             var project = File.ReadAllText(Path.Combine(output, "host.PrjPcb"));
             Assert.Contains("TOP_page_PAGE1.SchDoc", project);
             Assert.Contains("design.SchLib", project);

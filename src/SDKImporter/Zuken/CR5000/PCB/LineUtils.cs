@@ -116,6 +116,13 @@ namespace SDKImporter.Zuken.CR5000.PCB
                     {
                         dashOffset = SplitTrackToDashes(prevGoodPt, arc.Begin, dashLine, dashOffset, processedVertices);
                     }
+                    else if (prevGoodPt != null)
+                    {
+                        // The point the arc begins at still gives its width; the pen is lifted
+                        // after it, as the first dash may start past an owed blank.
+                        processedVertices.Add(prevGoodPt);
+                        processedVertices.Add(null);
+                    }
 
                     dashOffset = SplitArcToDashes(arc, dashLine, dashOffset, processedVertices);
                     prevGoodPt = arc.End;
@@ -199,6 +206,7 @@ namespace SDKImporter.Zuken.CR5000.PCB
                 isLastDash = false;
 
                 currentLength = dashLine.Dash.Value;
+                offset = 0;
                 // A null entry ends the current dash, so the drawing code lifts the pen between
                 // dashes.
                 vertextList.Add(null);
@@ -227,10 +235,10 @@ namespace SDKImporter.Zuken.CR5000.PCB
             if (isLastDash)
             {
                 vertextList.Add(end);
-                // Negative result means the dash is still open at the end point; the next segment
-                // starts its first dash shorter by this amount so the dash pattern runs on across
-                // corners.
-                result = -remainingLength;
+                // Negative result means the dash is still open at the end point, with this much of
+                // it drawn (on earlier pieces too while no dash has ended); the next segment starts
+                // its first dash shorter by this amount so the dash pattern runs on across corners.
+                result = offset - remainingLength;
             }
             else
             {// otherwise return positive blank length minus remaining length
@@ -265,6 +273,19 @@ namespace SDKImporter.Zuken.CR5000.PCB
             // counter-clockwise by adding angles reaches it; e.g. begin 350 and end 10 becomes an
             // end of 370.
             double endAngle = (arcEndAngle <= startAngle) ? (arcEndAngle + 360) : (arcEndAngle);
+            // As in the straight case, a blank still owed is skipped first.
+            if (offset > 0)
+            {
+                double blankAngle = Utils.RadiansToDegrees(offset / arc.R.Value);
+                if (startAngle + blankAngle >= endAngle)
+                {
+                    return offset - arc.R.Value * Utils.DegreesToRadians(endAngle - startAngle);
+                }
+                startAngle += blankAngle;
+                arcBeginPoint = new Pt(arc.R.Value * Math.Cos(Utils.DegreesToRadians(startAngle)) + arcCalculator.Center.X,
+                    sign * arc.R.Value * Math.Sin(Utils.DegreesToRadians(startAngle)) + arcCalculator.Center.Y);
+                offset = 0;
+            }
             double currentLength = dashLine.Dash.Value + offset;
             // As in the straight case, an arc too short for its first dash is drawn whole.
             bool isLastDash = true;
@@ -282,6 +303,7 @@ namespace SDKImporter.Zuken.CR5000.PCB
 
                 startAngle += dAngle;
                 currentLength = dashLine.Dash.Value;
+                offset = 0;
 
                 double x = arc.R.Value * Math.Cos(Utils.DegreesToRadians(startAngle)) + arcCalculator.Center.X;
                 double y = sign * arc.R.Value * Math.Sin(Utils.DegreesToRadians(startAngle)) + arcCalculator.Center.Y;
@@ -341,7 +363,7 @@ namespace SDKImporter.Zuken.CR5000.PCB
                 };
 
                 vertextList.Add(newArc);
-                result = -remainingLength;
+                result = offset - remainingLength;
             }
             else
             {// otherwise return positive blank length minus remaining length
@@ -463,8 +485,6 @@ namespace SDKImporter.Zuken.CR5000.PCB
             // x & y coordinates of the center of the arc
 
             double c1, cY;
-            c1 = p;
-            cY = 0;
 
             double greaterAngle = Math.Abs(nextAngle + prevAngle);
             greaterAngle /= 2;
@@ -476,7 +496,10 @@ namespace SDKImporter.Zuken.CR5000.PCB
 
             greaterAngle = Math.Abs(greaterAngle);
 
-            GeometryUtils.RotatePoint(0, 0, greaterAngle, ref c1, ref cY);
+            // Rounded to the ninth decimal, not to whole units: a footprint's units are
+            // millimetres.
+            c1 = Math.Round(p * Math.Cos(Utils.DegreesToRadians(greaterAngle)), 9);
+            cY = Math.Round(p * Math.Sin(Utils.DegreesToRadians(greaterAngle)), 9);
 
             CRLib.PCB.Arc resultArc = new Arc();
 

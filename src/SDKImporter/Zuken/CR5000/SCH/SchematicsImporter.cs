@@ -2864,12 +2864,11 @@ namespace SDKImporter.Zuken.CR5000.SCH
         /// </param>
         private void ImportFigure(ISch_BasicContainer schContainer, SCHFigure figure, int ownerId)
         {
-            // Each figure must hold exactly one geometry; Single throws on none or on more than
-            // one.
-            var geometry = figure.Geometries.Single();
-
             List<ISch_GraphicalObject> pirmitives = new List<ISch_GraphicalObject>();
-            this.CreateGeometryPrimitives(geometry, pirmitives);
+            foreach (var geometry in figure.Geometries)
+            {
+                this.CreateGeometryPrimitives(geometry, pirmitives);
+            }
 
             foreach (ISch_GraphicalObject primitive in pirmitives)
             {
