@@ -282,8 +282,7 @@ namespace SDKImporter.Zuken.CR5000.PCB
                     return offset - arc.R.Value * Utils.DegreesToRadians(endAngle - startAngle);
                 }
                 startAngle += blankAngle;
-                arcBeginPoint = new Pt(arc.R.Value * Math.Cos(Utils.DegreesToRadians(startAngle)) + arcCalculator.Center.X,
-                    sign * arc.R.Value * Math.Sin(Utils.DegreesToRadians(startAngle)) + arcCalculator.Center.Y);
+                arcBeginPoint = PointOnArc(arc, arcCalculator.Center, sign, startAngle);
                 offset = 0;
             }
             double currentLength = dashLine.Dash.Value + offset;
@@ -305,10 +304,7 @@ namespace SDKImporter.Zuken.CR5000.PCB
                 currentLength = dashLine.Dash.Value;
                 offset = 0;
 
-                double x = arc.R.Value * Math.Cos(Utils.DegreesToRadians(startAngle)) + arcCalculator.Center.X;
-                double y = sign * arc.R.Value * Math.Sin(Utils.DegreesToRadians(startAngle)) + arcCalculator.Center.Y;
-
-                Pt arcEndPoint = new Pt(x, y);
+                Pt arcEndPoint = PointOnArc(arc, arcCalculator.Center, sign, startAngle);
 
                 // Each dash piece keeps the arc's direction, so pieces follow the growing start
                 // angle.
@@ -335,10 +331,7 @@ namespace SDKImporter.Zuken.CR5000.PCB
                 startAngle += dAngle;
 
 
-                double xc = arc.R.Value * Math.Cos(Utils.DegreesToRadians(startAngle)) + arcCalculator.Center.X;
-                double yc = sign * arc.R.Value * Math.Sin(Utils.DegreesToRadians(startAngle)) + arcCalculator.Center.Y;
-
-                arcBeginPoint = new Pt(xc, yc);
+                arcBeginPoint = PointOnArc(arc, arcCalculator.Center, sign, startAngle);
                 isLastDash = true;
             }
 
@@ -371,6 +364,16 @@ namespace SDKImporter.Zuken.CR5000.PCB
             }
 
             return result;
+        }
+
+        /// <summary>
+        /// The point of the arc at the given angle, with the angle negated (sign -1) for a
+        /// clockwise arc.
+        /// </summary>
+        private static Pt PointOnArc(Arc arc, CRLib.CoordPoint center, double sign, double angle)
+        {
+            return new Pt(arc.R.Value * Math.Cos(Utils.DegreesToRadians(angle)) + center.X,
+                sign * arc.R.Value * Math.Sin(Utils.DegreesToRadians(angle)) + center.Y);
         }
 
         #endregion
