@@ -168,10 +168,13 @@ namespace SDKImporter.Zuken.CR5000.PCB
             double yCoef = dY / dTotal;
 
             // A blank still owed from the previous segment is skipped first, so the first dash
-            // starts after it; a segment no longer than that blank draws nothing and passes the
-            // rest of the blank on.
+            // starts after it; the begin point is still written, with the pen lifted after it, so
+            // its width is passed on. A segment no longer than that blank draws nothing else and
+            // passes the rest of the blank on.
             if (offset > 0)
             {
+                vertextList.Add(begin);
+                vertextList.Add(null);
                 if (offset >= dTotal)
                 {
                     return offset - dTotal;
