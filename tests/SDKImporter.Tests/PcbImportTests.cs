@@ -45,6 +45,7 @@ namespace SDKImporter.Tests
                 + " (line (geometry (line (vertex (pt 0 0 (width 0.1)) (pt 2 0 (tarc YES (r 0.5))) (pt 2 2)))))"
                 + " (line (geometry (line (type DASH) (dashLine (dash 2) (blank 1)) (vertex (pt 0 0 (width 0.1)) (pt 0.5 0) (arc CCW (r 0.5) (begin (pt 0.5 0)) (center 0.5 0.5) (end (pt 1 0.5))) (pt 1 3)))))"
                 + " (line (geometry (line (type DASH) (dashLine (dash 1) (blank 1)) (vertex (pt 0 6 (width 0.1)) (pt 1.2 6 (width 0.3)) (pt 1.5 6) (pt 4 6)))))"
+                + " (line (geometry (line (type DASH) (dashLine (dash 1) (blank 1)) (vertex (pt 0 9 (width 0.1)) (arc CCW (r 1) (begin (pt 1.5 9 (width 0.3))) (center 1.5 10) (end (pt 2.5 10)))))))"
                 + " (line (geometry (line (type DASH) (dashLine (dash 1) (blank 1)) (vertex (pt 0 1 (width 0.1)) (arc CW (r 1) (begin (pt 0 1)) (center 0 0) (end (pt 1 0))))"));
             var library = TestHost.Output(output, "lib", "lib.PcbLib");
 
@@ -61,8 +62,10 @@ namespace SDKImporter.Tests
             // The first 1 mm dash of the clockwise quarter runs from its begin at 90 degrees,
             // with the width of the point the arc begins at.
             Assert.Matches("Radius=393701 StartAngle=32\\.70\\d* EndAngle=90 LineWidth=39370 ", library);
-            // A width set on a point inside a blank is kept for the dash after the blank.
+            // A width set on a point or an arc's begin inside a blank is kept for the dash after
+            // the blank.
             Assert.Contains("Track X1=787402 Y1=2362205 X2=1181102 Y2=2362205 Width=118110", library);
+            Assert.Matches("YCenter=3937008 Radius=393701 StartAngle=298\\.64\\d* EndAngle=355\\.94\\d* LineWidth=118110 ", library);
             // A 0.5 mm rounded corner bends outwards, its centre inside the corner.
             Assert.Contains("Arc XCenter=590551 YCenter=196850 Radius=196850 StartAngle=270 EndAngle=360", library);
         }

@@ -276,9 +276,12 @@ namespace SDKImporter.Zuken.CR5000.PCB
             // counter-clockwise by adding angles reaches it; e.g. begin 350 and end 10 becomes an
             // end of 370.
             double endAngle = (arcEndAngle <= startAngle) ? (arcEndAngle + 360) : (arcEndAngle);
-            // As in the straight case, a blank still owed is skipped first.
+            // As in the straight case, a blank still owed is skipped first; the begin point is
+            // still written, with the pen lifted after it, so its width is passed on.
             if (offset > 0)
             {
+                vertextList.Add(arc.Begin);
+                vertextList.Add(null);
                 double blankAngle = Utils.RadiansToDegrees(offset / arc.R.Value);
                 if (startAngle + blankAngle >= endAngle)
                 {
