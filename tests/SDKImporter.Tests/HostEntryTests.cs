@@ -24,6 +24,9 @@ namespace SDKImporter.Tests
 
             var boardFile = (IImporterFile)controller.Internal_CreateImporterFile(board);
             Assert.Equal(new[] { board, library, rules }, Enumerable.Range(0, boardFile.Get_OutputFileCount()).Select(boardFile.Get_OutputFileNames));
+            // A sibling chosen beside its board stays in the board's list once.
+            controller.Internal_CreateImporterFile(library);
+            Assert.Equal(3, boardFile.Get_OutputFileCount());
             Assert.Equal(1, ((IImporterFile)controller.Internal_CreateImporterFile(schematic)).Get_OutputFileCount());
             Assert.Null(controller.Internal_CreateImporterFile(other));
             Assert.True(controller.CanImportFile(rules));

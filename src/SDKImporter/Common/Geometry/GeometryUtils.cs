@@ -276,9 +276,9 @@ namespace SDKImporter.Common.Geometry
         {
             Pt one, two;
             // The outputs are given in swapped order, so "one" receives the second point, which
-            // may be null when count is 1.
+            // is null when count is 1; the single touching point is then in "two".
             int count = GetPossibleIntersectionOfTwoCircles(center1, r1, center2, r2, out two, out one);
-            return count == 0 ? null : one;
+            return count == 1 ? two : one;
         }
 
         public static Pt GetRightIntersectionOfTwoCircles(Pt center1, double r1, Pt center2, double r2)
@@ -287,7 +287,7 @@ namespace SDKImporter.Common.Geometry
             int count = GetPossibleIntersectionOfTwoCircles(center1, r1, center2, r2, out two, out one);
             if (count == 0)
                 return null;
-            return count == 1 ? one : two;
+            return two;
         }
     }
 }

@@ -552,6 +552,7 @@ namespace SDKImporter.Zuken.CR5000
             {
                 comboBoxFonts.Items.Add( fontFamily.Name );
             }
+            installedFonts.Dispose();
 
             // An empty or null FontName means the default font. A name that is no longer installed
             // leaves the selection unchanged.

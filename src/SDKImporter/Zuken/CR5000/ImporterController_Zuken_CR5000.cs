@@ -485,11 +485,13 @@ namespace SDKImporter.Zuken.CR5000
                     {
                         // The break stops the inner loop after the first board in that import. The
                         // file list being looped over is changed only just before the break, so
-                        // the loop ends before the changed list is read again.
+                        // the loop ends before the changed list is read again. A file the board
+                        // already took along as its sibling is not added again.
                         if (Path.GetExtension(fullFileName).Equals("." + SourceFileExtBoard,
                                                                    StringComparison.OrdinalIgnoreCase))
                         {
-                            fullFile.FileNames.Add(argFilePath);
+                            if (!fullFile.FileNames.Contains(argFilePath))
+                                fullFile.FileNames.Add(argFilePath);
                             break;
                         }
                     }

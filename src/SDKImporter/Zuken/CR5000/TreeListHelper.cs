@@ -20,9 +20,8 @@ namespace SDKImporter.Zuken.CR5000
             // match wins, so duplicates after it are not reached.
             foreach (TreeListNode node in treeList.Nodes)
             {
-                // A node whose value in this column is null makes the ToString call throw rather
-                // than being skipped.
-                if (StrUtils.SameText(node.GetValue(column).ToString(), str))
+                // A node whose value in this column is null is skipped.
+                if (node.GetValue(column) != null && StrUtils.SameText(node.GetValue(column).ToString(), str))
                 {
                     return node;
                 }

@@ -154,7 +154,7 @@ namespace SDKImporter.Zuken.CR5000.PCB
                         SaveDocument(altiumDoc);
                         // The document is closed only after the third pass has been saved.
                         GlobalVars.Client.CloseDocument(altiumDoc);
-                        StartProgress(string.Format("Finished {0} ...", Document.SrcFileName));
+                        StopProgress(string.Format("Finished {0} ...", Document.SrcFileName));
                     }
                 }
             }

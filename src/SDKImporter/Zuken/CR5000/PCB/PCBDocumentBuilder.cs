@@ -703,6 +703,11 @@ namespace SDKImporter.Zuken.CR5000.PCB
         // "oblong", "donut", etc.
         public Pt ConstructPtFromNode(EDIFNode nodePt)
         {
+            // A missing pt node, as in an arc's begin or a circle without a point, gives no point.
+            if (nodePt == null)
+            {
+                return null;
+            }
             nodePt.CheckName("pt");
 
             // The coordinates are positional values 1 and 2 of the pt node. If either is missing,
