@@ -101,6 +101,9 @@ namespace SDKImporter.Zuken.CR5000.SCH
             else if (geometryNode.NameIs("circle")) {
                 return BuildGeometryCircle(geometryNode);
             }
+            else if (geometryNode.NameIs("dot")) {
+                return null;
+            }
 
             throw new ImporterException("Unknown node name: " + geometryNode.Name);
         }
@@ -497,7 +500,8 @@ namespace SDKImporter.Zuken.CR5000.SCH
 
                 else if (child.NameIs("instance")) {
                     var instance = BuildInstance(child);
-                    page.Instances.Add(instance);
+                    if (instance != null)
+                        page.Instances.Add(instance);
                 }
                 else if (child.NameIs("net")) {
                     var net = BuildNet(view, child);
@@ -754,7 +758,7 @@ namespace SDKImporter.Zuken.CR5000.SCH
             if (string.IsNullOrEmpty(portImplName))
                 return null;
 
-            if (instance.View == null)
+            if (instance.View == null || instance.View.Symbol == null)
                 return null;
 
             SCHPortImplementation portImpl = instance.View.Symbol.PortImplementations.FindByName(portImplName);
@@ -1006,7 +1010,8 @@ namespace SDKImporter.Zuken.CR5000.SCH
                     var instance = BuildInstance(child);
                     if (portImpl.Instance == null) {
                         portImpl.Instance = instance;
-                        instance.ParentPort = portImpl;
+                        if (instance != null)
+                            instance.ParentPort = portImpl;
                     }
                     else
                         LogWarning(String.Format("Port implementation {0} already has instance: {1}.", portImpl, portNode));
@@ -1064,7 +1069,8 @@ namespace SDKImporter.Zuken.CR5000.SCH
                 }
                 else if (child.NameIn("path", "polygon", "dot", "openShape", "circle")) {
                     Geometry geometry = BuildGeometry(child);
-                    figure.Geometries.Add(geometry);
+                    if (geometry != null)
+                        figure.Geometries.Add(geometry);
                 }
                 else
                     LogWarning(String.Format("Unknown child {0} of {1}.", child, node));

@@ -699,10 +699,9 @@ namespace SDKImporter.Zuken.CR5000.SCH
             }
             else
             {
-                // pagesCount / 6 is integer division done before Sqrt, and Convert.ToInt32 rounds
-                // to nearest (ties to even). For example, 60 pages gives 10, then sqrt ≈ 3.16,
-                // then 3, which makes a 9 x 6 grid of 54 cells.
-                var multiplier = Convert.ToInt32(Math.Sqrt(pagesCount / 6));
+                // The multiplier is rounded up so that the grid holds every page. For example, 60
+                // pages gives 10, then sqrt ≈ 3.16, then 4, which makes a 12 x 8 grid of 96 cells.
+                var multiplier = Convert.ToInt32(Math.Ceiling(Math.Sqrt(pagesCount / 6.0)));
                 countByX = 3 * multiplier;
                 countByY = 2 * multiplier;
             }
@@ -838,7 +837,7 @@ namespace SDKImporter.Zuken.CR5000.SCH
 
             // A bus port name is normalised to the "[a..b]" form before negation markers are
             // applied.
-            if (portImpl != null && portImpl.Port.IsBusPort())
+            if (portImpl != null && portImpl.Port != null && portImpl.Port.IsBusPort())
             {
                 portName = NormalizeBusName(portName, portInstance.PortImplementation.Port.Array.Value);
             }
@@ -1674,7 +1673,7 @@ namespace SDKImporter.Zuken.CR5000.SCH
         {
             var designator = this.GetDesignatorOfInstance(instance);
             var net = instance.ParentPort.ParentPage.Nets.FindNetByPoint(instance.ParentPort.ConnectLocation);
-            if (net.IsBus())
+            if (net != null && net.IsBus())
             {
                 designator = NormalizeBusName(designator, net.Array.Value);
             }
@@ -2100,7 +2099,8 @@ namespace SDKImporter.Zuken.CR5000.SCH
             // When the symbol centre sits exactly on the connection offset, no direction can be
             // read, so for a port symbol the centre is shifted by the gap between the instance
             // origin and the midpoint of the nearest net segment; any other symbol, such as a power
-            // symbol centred on its pin, keeps rotation 0 at its origin.
+            // symbol centred on its pin, keeps rotation 0 at its origin, and so does a port symbol
+            // on a page without nets.
             var isInvalidInstanceLocation = symbLocX == initialOffset.X && symbLocY == initialOffset.Y;
 
             if (isInvalidInstanceLocation && instance.ParentPort != null)
@@ -2109,8 +2109,11 @@ namespace SDKImporter.Zuken.CR5000.SCH
                 Pt conLoc = instance.ParentPort.ConnectLocation;
                 PathGeometry pathGeometry;
                 page.Nets.FindNearestJoinPoint(conLoc, out pathGeometry);
-                symbLocX += instance.Transform.Origin.X - ((pathGeometry.StartPoint().X + pathGeometry.FinishPoint().X) / 2);
-                symbLocY += instance.Transform.Origin.Y - ((pathGeometry.StartPoint().Y + pathGeometry.FinishPoint().Y) / 2);
+                if (pathGeometry != null)
+                {
+                    symbLocX += instance.Transform.Origin.X - ((pathGeometry.StartPoint().X + pathGeometry.FinishPoint().X) / 2);
+                    symbLocY += instance.Transform.Origin.Y - ((pathGeometry.StartPoint().Y + pathGeometry.FinishPoint().Y) / 2);
+                }
             }
 
             directionX1 = symbLocX > initialOffset.X;
@@ -2506,10 +2509,10 @@ namespace SDKImporter.Zuken.CR5000.SCH
                                 pinDesignator = label2.Value;
                                 designatorDisplay = label2.StringDisplay;
                             }
-                            else if (string.IsNullOrEmpty(pinDesignator))
+                            else if (string.IsNullOrEmpty(pinName) && label2.StringDisplay != null)
                             {
                                 pinName = label2.Value;
-                                nameDisplay = label.StringDisplay.DeepCopy();
+                                nameDisplay = label2.StringDisplay.DeepCopy();
                                 nameDisplay.Origin.MoveBy(-instance.Transform.Origin.X, -instance.Transform.Origin.Y);
                                 rotBack(instance, nameDisplay);
                             }
@@ -2608,6 +2611,7 @@ namespace SDKImporter.Zuken.CR5000.SCH
             Condition.Check(text != null, "Text is undefined.");
             Condition.Check(display != null, "Display is undefined.");
 
+            display = display.DeepCopy();
             if (display.FigureGroup.Visible.HasValue && !display.FigureGroup.Visible.Value)
             {
                 return;
