@@ -76,7 +76,7 @@ namespace CRLib
         /// </summary>
         public bool IsCrossed(CoordRect rect)
         {
-            return (this.Bottom < rect.Top) || (this.Top > rect.Bottom) || (this.Right < rect.Left) || (this.Left > rect.Right);
+            return (this.Bottom > rect.Top) || (this.Top < rect.Bottom) || (this.Right < rect.Left) || (this.Left > rect.Right);
         }
 
         public bool IsIncluded(CoordPoint point)

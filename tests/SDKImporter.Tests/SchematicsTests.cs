@@ -44,7 +44,8 @@ namespace SDKImporter.Tests
         {
             var folder = TestHost.NewFolder();
             var output = TestHost.Import(TestHost.Copy(folder, "design.eds", "design.EDS",
-                "(pt -5080 2540) (pt -5080 -2540))))", "(pt -5080 2540) (pt -5080 -2540))) (path (pointList (pt -10160 0) (pt -5080 0))))"
+                "(pt -5080 2540) (pt -5080 -2540))))", "(pt -5080 2540) (pt -5080 -2540))) (path (pointList (pt -10160 0) (pt -5080 0)))"
+                    + " (openShape (curve (arc (pt -2540 0) (pt 2540 0) (pt 0 -2540)))))"
                     + " (commentGraphics (annotate (stringDisplay \"T\" (display TEXT (orientation R90) (origin (pt 0 5080))))))"));
             var sheet = TestHost.Output(output, "design", "TOP_page_PAGE1.SchDoc");
 
@@ -62,9 +63,10 @@ namespace SDKImporter.Tests
             var library = TestHost.Output(output, "design", "design.SchLib");
             Assert.Single(library.Split('\n'), line => line.StartsWith("  Component "));
             Assert.Contains("DesignItemId=\"R10\"", library);
-            // Both shapes of the symbol's figure are drawn.
+            // All shapes of the symbol's figure are drawn; the arc's first two points share a Y.
             Assert.Contains("Line Location=(-2000000,1000000) Corner=(-2000000,-1000000)", library);
             Assert.Contains("Line Location=(-4000000,0) Corner=(-2000000,0)", library);
+            Assert.Contains("Arc Location=(0,0) Radius=1000000 StartAngle=270 EndAngle=180", library);
             var project = File.ReadAllText(Path.Combine(output, "host.PrjPcb"));
             Assert.Contains("TOP_page_PAGE1.SchDoc", project);
             Assert.Contains("design.SchLib", project);

@@ -222,11 +222,12 @@ namespace CRLib.PCB
         }
 
         /// <summary>
-        /// Pt is not rotated, unlike MoveBy, so after a rotation the anchor and the arrow points no
-        /// longer move together. Text is not rotated either.
+        /// Rotates the anchor, when there is one, and all four arrow points. Text is not rotated.
         /// </summary>
         public override void RotateAboutPoint(Pt center, double angleInDegrees)
         {
+            if (this.Pt != null)
+                this.Pt.RotateAboutPoint(center, angleInDegrees);
             BeginPoint.ArrowPoint.RotateAboutPoint(center, angleInDegrees);
             BeginPoint.AssistPoint.RotateAboutPoint(center, angleInDegrees);
             EndPoint.ArrowPoint.RotateAboutPoint(center, angleInDegrees);

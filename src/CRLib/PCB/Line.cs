@@ -74,7 +74,7 @@ namespace CRLib.PCB
             LineType = line.LineType;
             if (line.DashLine != null)
             {
-                DashLine = new DashLine(line.DashLine.Dash, line.DashLine.Blank);
+                DashLine = new DashLine(line.DashLine.Dash, line.DashLine.Blank) { Dot = line.DashLine.Dot };
             }
 
             Vertices.Clear();

@@ -73,9 +73,9 @@ namespace CRLib.PCB
         public override void RotateAboutPoint(Pt center, double angleInDegrees)
         {
             this.Pt.RotateAboutPoint(center, angleInDegrees);
-            // The angle passed in replaces RAngle instead of being added to it. Rotating a
-            // rectangle at 30 by 90 leaves it at 90, not 120.
-            this.RAngle = angleInDegrees;
+            // The angle passed in is added to RAngle. Rotating a rectangle at 30 by 90 leaves it
+            // at 120.
+            this.RAngle = (this.RAngle ?? 0) + angleInDegrees;
         }
 
         public override Geometry CreateInstance()

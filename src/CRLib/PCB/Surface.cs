@@ -64,7 +64,7 @@ namespace CRLib.PCB
                 var os = OpenShapes.ElementAt(i);
                 var osx = surface.OpenShapes.ElementAt(i);
 
-                if (!os.Equals(osx))
+                if (!os.ShapeEquals(osx))
                 {
                     return false;
                 }

@@ -82,6 +82,7 @@ namespace CRLib.PCB
             Height = text.Height;
             Space = text.Space;
             VSpace = text.VSpace;
+            StrokeWidth = text.StrokeWidth;
             TextAngle = text.TextAngle;
             Dir = text.Dir;
             Justify = text.Justify;

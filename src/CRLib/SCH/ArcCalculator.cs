@@ -52,14 +52,16 @@ namespace CRLib.SCH
             // sqrt((a+b+c)(b+c-a)(c+a-b)(a+b-c)). Collinear points give division by zero.
             this.Radius = a * b * c / Math.Sqrt((a + b + c) * (b + c - a) * (c + a - b) * (a + b - c));
 
-            // Chord slopes; a vertical chord (equal X) or a horizontal first chord (ma = 0) gives
-            // infinite or NaN center coordinates.
-            var ma = (arc.Pt2.Y - arc.Pt1.Y) / (arc.Pt2.X - arc.Pt1.X);
-            var mb = (arc.Pt3.Y - arc.Pt2.Y) / (arc.Pt3.X - arc.Pt2.X);
+            // Chords from Pt1 to Pt2 and to Pt3; vertical and horizontal chords need no slope.
+            var bx = arc.Pt2.X - arc.Pt1.X;
+            var by = arc.Pt2.Y - arc.Pt1.Y;
+            var cx = arc.Pt3.X - arc.Pt1.X;
+            var cy = arc.Pt3.Y - arc.Pt1.Y;
+            var d = 2 * (bx * cy - by * cx);
 
-            // Intersection of the perpendicular bisectors of chords Pt1-Pt2 and Pt2-Pt3.
-            this.Center.X = (ma * mb * (arc.Pt1.Y - arc.Pt3.Y) + mb * (arc.Pt1.X + arc.Pt2.X) - ma * (arc.Pt2.X + arc.Pt3.X)) / (2 * (mb - ma));
-            this.Center.Y = -1 / ma * (Center.X - (arc.Pt1.X + arc.Pt2.X) / 2) + (arc.Pt1.Y + arc.Pt2.Y) / 2;
+            // Intersection of the perpendicular bisectors of the two chords (the circumcenter).
+            this.Center.X = arc.Pt1.X + (cy * (bx * bx + by * by) - by * (cx * cx + cy * cy)) / d;
+            this.Center.Y = arc.Pt1.Y + (bx * (cx * cx + cy * cy) - cx * (bx * bx + by * by)) / d;
 
             Pt radius_1 = new Pt(arc.Pt1.X, arc.Pt1.Y);
             radius_1.MoveBy(-this.Center.X, -this.Center.Y);

@@ -222,10 +222,10 @@ namespace CRLib.SCH
 
         public override CoordRect Rect()
         {
-            // The radius is taken from the X span alone and the vertical extent from Pt1.Y and
-            // Pt2.Y, so the box is only square when the points differ horizontally.
-            double radius = (Pt2.X - Pt1.X) / 2;
-            return new CoordRect(Math.Min(Pt1.X, Pt2.X), Math.Max(Pt1.X, Pt2.X), Math.Max(Pt1.Y - radius, Pt2.Y + radius), Math.Min(Pt1.Y - radius, Pt2.Y + radius));
+            // Pt1 and Pt2 are opposite ends of a diameter, so the box is square about their middle.
+            double radius = Math.Sqrt((Pt2.X - Pt1.X) * (Pt2.X - Pt1.X) + (Pt2.Y - Pt1.Y) * (Pt2.Y - Pt1.Y)) / 2;
+            double x = (Pt1.X + Pt2.X) / 2, y = (Pt1.Y + Pt2.Y) / 2;
+            return new CoordRect(x - radius, x + radius, y + radius, y - radius);
         }
     }
 
