@@ -75,6 +75,7 @@ namespace EDIF
             {
                 var args = (LoadFromFileArgs) e.Argument;
                 LoadFromFile(args.FileName, args.RootNode);
+                e.Cancel = backgroundWorker.CancellationPending;
             }
         }
 
@@ -158,12 +159,12 @@ namespace EDIF
         /// </summary>
         private void ExtractPrevValue(string line, int pos_1, int pos_2)
         {
-            if (pos_1 < pos_2)
+            if (pos_1 <= pos_2)
             {
                 var value = GetStringBetweenPositions(line, pos_1, pos_2);
                 if (prevValue != null)
                 {
-                    prevValue.AppendLine();
+                    prevValue.Append('\n');
                     prevValue.Append(value);
                 }
                 else
