@@ -21,7 +21,7 @@ namespace CRLib.PCB
         public string Footprint { get; set; }
         public string ReverseFootprint { get; set; }
         public PCBFootprint FootprintReference { get; set; }
-        public PCBFootprint RevreseFootprintReference { get; set; }
+        public PCBFootprint ReverseFootprintReference { get; set; }
         public PCBContainer AbsoluteCoordinateContainer { get; private set; }
         public PCBComponentLayerMap LayerMap { get; private set; }
 

@@ -497,8 +497,8 @@ namespace SDKImporter.Zuken.CR5000.PCB
 
             if (component.ReverseFootprint != null)
             {
-                component.RevreseFootprintReference = Document.Project.FindFootprint(component.ReverseFootprint, Board);
-                if (component.RevreseFootprintReference == null)
+                component.ReverseFootprintReference = Document.Project.FindFootprint(component.ReverseFootprint, Board);
+                if (component.ReverseFootprintReference == null)
                 {
                     LogWarning(string.Format("Footprint '{0}' of {1} not found in libraries.", component.ReverseFootprint, component));
                 }

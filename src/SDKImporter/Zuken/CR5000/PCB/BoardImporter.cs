@@ -866,9 +866,9 @@ namespace SDKImporter.Zuken.CR5000.PCB
                     {
                         pcbComponent.SetState_Pattern(component.ReverseFootprint);
                     }
-                    if (component.RevreseFootprintReference != null)
+                    if (component.ReverseFootprintReference != null)
                     {
-                        String fileName = component.RevreseFootprintReference.Library.DstFileName;
+                        String fileName = component.ReverseFootprintReference.Library.DstFileName;
                         fileName += "." + GlobalVars.DocumentKindExtension("PCBLIB");
                         pcbComponent.SetState_SourceFootprintLibrary(fileName);
                     }
