@@ -40,7 +40,7 @@ namespace CRLib.PCB
         /// <summary>
         /// Text value. In DSN file it is the NSTR element in the DTEXT element.
         /// </summary>
-        public int? PreStrLenght { get; set; }
+        public int? PreStrLength { get; set; }
 
         /// <summary>
         /// Tolerance alignment. In DSN file it is the TOLE element in the DTEXT element.
@@ -106,7 +106,7 @@ namespace CRLib.PCB
                 PostStr = (Text)this.PostStr.DeepCopy(),
                 ToleStr = (Text)this.ToleStr.DeepCopy(),
                 IsRealValue = this.IsRealValue,
-                PreStrLenght = this.PreStrLenght,
+                PreStrLength = this.PreStrLength,
                 ToleAlign = this.ToleAlign,
                 SubUnit = this.SubUnit,
                 TextFrame = this.TextFrame,

@@ -1443,7 +1443,7 @@ namespace SDKImporter.Zuken.CR5000.PCB
 
                 if (child.NameIs("preStrLength"))
                 {
-                    leaderText.PreStrLenght = GetNodeValueAsInt(child, 1);
+                    leaderText.PreStrLength = GetNodeValueAsInt(child, 1);
                     return;
                 }
 
@@ -1609,7 +1609,7 @@ namespace SDKImporter.Zuken.CR5000.PCB
 
                 if (child.NameIs("preStrLength"))
                 {
-                    text.PreStrLenght = GetNodeValueAsInt(child, 1);
+                    text.PreStrLength = GetNodeValueAsInt(child, 1);
                     return;
                 }
 
