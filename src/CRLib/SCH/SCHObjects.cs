@@ -838,7 +838,7 @@ namespace CRLib.SCH
 
         public SCHPageList Pages { get; private set; }
 
-        public SCHOffPageConnectorList OffPageConectors { get; private set; }
+        public SCHOffPageConnectorList OffPageConnectors { get; private set; }
 
         public SCHCell Cell { get; private set; }
 
@@ -856,7 +856,7 @@ namespace CRLib.SCH
             Ports = new SCHPortList();
             Properties = new SCHPropertyList();
             Pages = new SCHPageList();
-            OffPageConectors = new SCHOffPageConnectorList();
+            OffPageConnectors = new SCHOffPageConnectorList();
             Cell = cell;
         }
         #endregion

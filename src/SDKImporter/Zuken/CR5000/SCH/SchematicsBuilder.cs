@@ -447,7 +447,7 @@ namespace SDKImporter.Zuken.CR5000.SCH
                 else if (child.NameIs("offPageConnector")) {
                     var connector = BuildOffPageConnector(child);
                     if (connector != null)
-                        view.OffPageConectors.Add(connector);
+                        view.OffPageConnectors.Add(connector);
                 }
                 else
                     LogWarning(String.Format("Unknown child {0} of {1}.", child, node));

@@ -1444,7 +1444,7 @@ namespace SDKImporter.Zuken.CR5000.SCH
             if (this.Options.RecognizePowerPorts && instance.ParentPort != null)
             {
                 string name1 = instance.ParentPort.Name;
-                var offPageName = instance.ParentPort.ParentPage.ParentView.OffPageConectors.FindByName(name1);
+                var offPageName = instance.ParentPort.ParentPage.ParentView.OffPageConnectors.FindByName(name1);
                 var prop = instance.Properties.FindByName("componentType");
                 // A port is created either when the parent port name matches an off-page connector
                 // of its view, or when the componentType property has this exact value.
