@@ -101,7 +101,7 @@ namespace SDKImporter.Tests
             Assert.Equal(2, board.Layers.GetCount(LayerClass.Conductive));
             Assert.NotNull(board.Layers.GetByName(LayerClass.Conductive, "2"));
             var sub = (PCBNonConductiveLayer)board.Layers.First(layer => layer.Name == "SUB");
-            Assert.Same(board.Layers.GetByName(LayerClass.Conductive, "1"), sub.ReferedConductiveLayers.Single());
+            Assert.Same(board.Layers.GetByName(LayerClass.Conductive, "1"), sub.ReferredConductiveLayers.Single());
             Assert.Equal(new[] { "VCC", "GND", "N1", "N2" }, board.Nets.Keys);
 
             var components = board.Container.Primitives.OfType<PCBComponent>().ToList();

@@ -97,7 +97,7 @@ namespace CRLib.PCB
     {
         public NonConductiveLayerType LayerType { get; set; }
 
-        public List<PCBConductiveLayer> ReferedConductiveLayers { get; private set; }
+        public List<PCBConductiveLayer> ReferredConductiveLayers { get; private set; }
 
         public override LayerClass LayerClass
         {
@@ -112,12 +112,12 @@ namespace CRLib.PCB
         {
             get
             {
-                if (!ReferedConductiveLayers.Any())
+                if (!ReferredConductiveLayers.Any())
                 {
                     return base.FullName;
                 }
 
-                return String.Format("{0}[{1}]", base.FullName, String.Join(",", ReferedConductiveLayers.Select(layer => layer.Name)));
+                return String.Format("{0}[{1}]", base.FullName, String.Join(",", ReferredConductiveLayers.Select(layer => layer.Name)));
             }
         }
 
@@ -125,7 +125,7 @@ namespace CRLib.PCB
         {
             Name = name;
             LayerType = layerType;
-            ReferedConductiveLayers = new List<PCBConductiveLayer>();
+            ReferredConductiveLayers = new List<PCBConductiveLayer>();
         }
     }
 

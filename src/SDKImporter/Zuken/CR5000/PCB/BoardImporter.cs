@@ -2070,7 +2070,7 @@ namespace SDKImporter.Zuken.CR5000.PCB
             {
                 // Only the first referred conductive layer is used. A sub-conductive layer that
                 // refers to none is logged and skipped.
-                PCBConductiveLayer conductiveLayer = subCond.ReferedConductiveLayers.FirstOrDefault();
+                PCBConductiveLayer conductiveLayer = subCond.ReferredConductiveLayers.FirstOrDefault();
                 if (conductiveLayer == null)
                 {
                     Document.LogWarning("Cannot find refered conductive layer for subConductive: " + subCond.Name);
