@@ -156,7 +156,7 @@ namespace CRLib.PCB
             Pt end = null;
             CoordPoint center = calc.Center;
 
-            switch ((ArcDirection)Direction)
+            switch (Direction)
             {
                 // CCW arcs are read from End to Begin, so the rest of the method always walks the
                 // arc clockwise.
