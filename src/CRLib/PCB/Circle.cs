@@ -26,8 +26,7 @@ namespace CRLib.PCB
                 return false;
             }
 
-            var raidus = R;
-            if (raidus != circle.R)
+            if (R != circle.R)
             {
                 return false;
             }

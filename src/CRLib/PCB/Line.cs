@@ -22,8 +22,7 @@ namespace CRLib.PCB
 
         public override CoordRect Rect()
         {
-            var rect = Vertices.Rect();
-            return rect;
+            return Vertices.Rect();
         }
 
         /// <summary>

@@ -44,10 +44,7 @@ namespace CRLib.PCB
                 return false;
             }
 
-            var str = String;
-            var width = Width;
-            var height = Height;
-            if ((str != text.String) || (width != text.Width) || (height != text.Height))
+            if ((String != text.String) || (Width != text.Width) || (Height != text.Height))
             {
                 return false;
             }

@@ -245,8 +245,7 @@ namespace CRLib.PCB
 
                 if (Begin.ShapeEquals(vx.Begin) && Center.ShapeEquals(vx.Center) && End.ShapeEquals(vx.End))
                 {
-                    var raidus = R;
-                    return (raidus == vx.R);
+                    return (R == vx.R);
                 }
             }
 
