@@ -135,11 +135,11 @@ namespace EDIF
         /// extractIfEmpty lets a closing quote produce an empty string value, so "" becomes a real
         /// value rather than nothing.
         /// </summary>
-        private void ExtractValue(string line, int pos_1, int pos_2, bool extractIfEmpty = false)
+        private void ExtractValue(string line, int tokenStart, int tokenEnd, bool extractIfEmpty = false)
         {
-            if (pos_1 < pos_2 || (extractIfEmpty && pos_1 <= pos_2))
+            if (tokenStart < tokenEnd || (extractIfEmpty && tokenStart <= tokenEnd))
             {
-                var value = GetStringBetweenPositions(line, pos_1, pos_2);
+                var value = GetStringBetweenPositions(line, tokenStart, tokenEnd);
 
                 // A quoted value continued from earlier lines is joined with "\n" between the
                 // pieces.
@@ -157,11 +157,11 @@ namespace EDIF
         /// Buffers the part of an open quoted string up to the end of the line; it is completed by
         /// the next ExtractValue.
         /// </summary>
-        private void ExtractPrevValue(string line, int pos_1, int pos_2)
+        private void ExtractPrevValue(string line, int tokenStart, int tokenEnd)
         {
-            if (pos_1 <= pos_2)
+            if (tokenStart <= tokenEnd)
             {
-                var value = GetStringBetweenPositions(line, pos_1, pos_2);
+                var value = GetStringBetweenPositions(line, tokenStart, tokenEnd);
                 if (prevValue != null)
                 {
                     prevValue.Append('\n');
@@ -175,7 +175,7 @@ namespace EDIF
         }
 
         /// <summary>
-        /// pos_1 marks the start of the current token and pos_2 its end (exclusive). Escaped
+        /// tokenStart marks the start of the current token and tokenEnd its end (exclusive). Escaped
         /// characters are skipped so \" does not close a quote.
         /// </summary>
         private void ProcessLine(string line)
@@ -187,15 +187,15 @@ namespace EDIF
                 // multi-line string is kept.
                 line = line.TrimStart();
             }
-            var pos_1 = 0;
-            var pos_2 = 0;
+            var tokenStart = 0;
+            var tokenEnd = 0;
             var slashFound = false;
             for (var pos = 0; pos < line.Length; pos++)
             {
                 if (slashFound)
                 {
                     slashFound = false;
-                    pos_2 = pos + 1;
+                    tokenEnd = pos + 1;
                     continue;
                 }
 			
@@ -204,7 +204,7 @@ namespace EDIF
                 if (line[pos] == '\\')
                 {
                     slashFound = true;
-                    pos_2 = pos + 1;
+                    tokenEnd = pos + 1;
                     continue;
                 }
 
@@ -212,8 +212,8 @@ namespace EDIF
                 {
                     if (line[pos] == '"')
                     {
-                        ExtractValue(line, pos_1, pos_2, true);
-                        pos_1 = pos + 1;
+                        ExtractValue(line, tokenStart, tokenEnd, true);
+                        tokenStart = pos + 1;
                         quoteStarted = false;
                     }
                 }
@@ -221,49 +221,49 @@ namespace EDIF
                 {
                     if (line[pos] == '"')
                     {
-                        ExtractValue(line, pos_1, pos_2);
-                        pos_1 = pos + 1;
+                        ExtractValue(line, tokenStart, tokenEnd);
+                        tokenStart = pos + 1;
                         quoteStarted = true;
                     }
                     else if (line[pos] == '(')
                     {
-                        ExtractValue(line, pos_1, pos_2);
-                        pos_1 = pos + 1;
+                        ExtractValue(line, tokenStart, tokenEnd);
+                        tokenStart = pos + 1;
                         currentNode = currentNode.AddChild(currentLineNumber);
                     }
                     else if (line[pos] == ')')
                     {
-                        ExtractValue(line, pos_1, pos_2);
-                        pos_1 = pos + 1;
+                        ExtractValue(line, tokenStart, tokenEnd);
+                        tokenStart = pos + 1;
                         if (currentNode.Parent == null)
                             throw new EDIFException(string.Format("Unbalanced ')' at line {0}.", currentLineNumber));
                         currentNode = currentNode.Parent;
                     }
                     else if (line[pos] == ' ')
                     {
-                        ExtractValue(line, pos_1, pos_2);
-                        pos_1 = pos + 1;
+                        ExtractValue(line, tokenStart, tokenEnd);
+                        tokenStart = pos + 1;
                     }
                     else if (line[pos] == ';')
                     {
                         // ';' outside quotes takes the rest of the line as a single value and ends
                         // processing of the line.
-                        ExtractValue(line, pos_1, line.Length);
+                        ExtractValue(line, tokenStart, line.Length);
                         return;
                     }
                 }
-                pos_2 = pos + 1;
+                tokenEnd = pos + 1;
             }
 
             // At end of line an unfinished quote is carried over; otherwise the final token is
             // emitted.
             if (quoteStarted)
             {
-                ExtractPrevValue(line, pos_1, pos_2);
+                ExtractPrevValue(line, tokenStart, tokenEnd);
             }
             else
             {
-                ExtractValue(line, pos_1, pos_2);
+                ExtractValue(line, tokenStart, tokenEnd);
             }
         }
 
