@@ -315,7 +315,7 @@ namespace EDIF
                 if (backgroundWorker != null)
                 {
                     // Percentage as int, for example 512 of 2048 bytes gives 25.
-                    var progress = (int) (((float) processedCount/(float) totalCount)*100);
+                    var progress = (int) (((float) processedCount/totalCount)*100);
 
                     backgroundWorker.ReportProgress(progress, args);
                     cancel = backgroundWorker.CancellationPending;
