@@ -87,8 +87,7 @@ namespace EDIF
         {
             if (OnProgress != null)
             {
-                var fi = new FileInfo(fileName);
-                totalCount = fi.Length;
+                totalCount = new FileInfo(fileName).Length;
             }
 
             // The root node's first value, and so its Name, is the file name; after loading, its
