@@ -59,7 +59,7 @@ namespace SDKImporter
             WizardStep tempStep = e.NewStep;
             // A property cannot be passed by ref, so the step goes through a local; this lets a
             // subclass replace it, and it may be null on finish.
-            InitNewtStep(ref tempStep);
+            InitNewStep(ref tempStep);
 
             e.NewStep = tempStep;
         }
@@ -68,7 +68,7 @@ namespace SDKImporter
         {
         }
 
-        protected virtual void InitNewtStep(ref WizardStep step)
+        protected virtual void InitNewStep(ref WizardStep step)
         {
         }
 
