@@ -17,14 +17,14 @@ namespace SDKImporter
             return string.Equals(str_1, str_2, StringComparison.OrdinalIgnoreCase);
         }
 
-        public static bool EndsWith(string str, string str_2)
+        public static bool EndsWith(string str, string suffix)
         {
-            return str.EndsWith(str_2, StringComparison.OrdinalIgnoreCase);
+            return str.EndsWith(suffix, StringComparison.OrdinalIgnoreCase);
         }
 
-        public static bool StartsWith(string str, string str_2)
+        public static bool StartsWith(string str, string prefix)
         {
-            return str.StartsWith(str_2, StringComparison.OrdinalIgnoreCase);
+            return str.StartsWith(prefix, StringComparison.OrdinalIgnoreCase);
         }
 
         public static bool EndsWithNumber(string str, out int number)
@@ -41,13 +41,13 @@ namespace SDKImporter
                 }
             }
             number = 0;
-            string str_2 = str.Substring(i+1);
-            if (str_2.Length == 0)
+            string digits = str.Substring(i+1);
+            if (digits.Length == 0)
             {
                 return false;
             }
             // Digits too many to fit an int give false, with number left 0.
-            return int.TryParse(str_2, out number);
+            return int.TryParse(digits, out number);
         }
     }
 }
