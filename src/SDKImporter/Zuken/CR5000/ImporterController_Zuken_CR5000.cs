@@ -433,7 +433,7 @@ namespace SDKImporter.Zuken.CR5000
 
         public override object GetLogReportOptions()
         {
-            return (object)null;
+            return null;
         }
 
         public override object CreateLogReport(string argProjectPath)

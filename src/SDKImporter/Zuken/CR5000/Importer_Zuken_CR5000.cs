@@ -37,7 +37,7 @@ namespace SDKImporter.Zuken.CR5000
         #region Custom page creator
         private IOptionsPage CreateOptionsPage()
         {
-            return new OptionsPage((OptionsForm)(new AdOptionsForm()));
+            return new OptionsPage(new AdOptionsForm());
         }
         #endregion
     }
