@@ -221,26 +221,22 @@ namespace SDKImporter.Zuken.CR5000
         {
             if (document is PCBBoard)
             {
-                var res = new BoardBuilder(document as PCBBoard, designTree);
-                return res;
+                return new BoardBuilder(document as PCBBoard, designTree);
             }
 
             if (document is PCBFootprintLibrary)
             {
-                var res = new FootprintsLibraryBuilder(document as PCBFootprintLibrary, designTree);
-                return res;
+                return new FootprintsLibraryBuilder(document as PCBFootprintLibrary, designTree);
             }
 
             if (document is PCBDesignRulesDocument)
             {
-                var res = new DesignRulesBuilder(document as PCBDesignRulesDocument, designTree);
-                return res;
+                return new DesignRulesBuilder(document as PCBDesignRulesDocument, designTree);
             }
 
             if (document is SCHDocument)
             {
-                var res = new SchematicsBuilder(document as SCHDocument, designTree);
-                return res;
+                return new SchematicsBuilder(document as SCHDocument, designTree);
             }            
 
             throw new ZukenException(String.Format("Unknown document type: {0}.", document.GetType()));
