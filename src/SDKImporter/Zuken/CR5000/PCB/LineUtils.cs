@@ -148,7 +148,7 @@ namespace SDKImporter.Zuken.CR5000.PCB
             }
         }
 
-        private static double SplitTrackToDashes(Pt begin, Pt end, DashLine dashLine, double offset, VertexList vertextList)
+        private static double SplitTrackToDashes(Pt begin, Pt end, DashLine dashLine, double offset, VertexList vertexList)
         {
             Condition.Check(dashLine != null, "DashLine is undefined.");
             Condition.Check(dashLine.Dash.HasValue, "Dash is undefined.");
@@ -173,8 +173,8 @@ namespace SDKImporter.Zuken.CR5000.PCB
             // passes the rest of the blank on.
             if (offset > 0)
             {
-                vertextList.Add(begin);
-                vertextList.Add(null);
+                vertexList.Add(begin);
+                vertexList.Add(null);
                 if (offset >= dTotal)
                 {
                     return offset - dTotal;
@@ -182,7 +182,7 @@ namespace SDKImporter.Zuken.CR5000.PCB
                 begin = new Pt(begin.X + offset * xCoef, begin.Y + offset * yCoef);
                 offset = 0;
             }
-            vertextList.Add(begin);
+            vertexList.Add(begin);
             Pt lastPt = begin;
 
             double minX = Math.Min(begin.X, end.X), maxX = Math.Max(begin.X, end.X);
@@ -205,14 +205,14 @@ namespace SDKImporter.Zuken.CR5000.PCB
                 }
 
                 lastPt = new Pt(lastPt.X + dXcurr, lastPt.Y + dYcurr);
-                vertextList.Add(lastPt);
+                vertexList.Add(lastPt);
                 isLastDash = false;
 
                 currentLength = dashLine.Dash.Value;
                 offset = 0;
                 // A null entry ends the current dash, so the drawing code lifts the pen between
                 // dashes.
-                vertextList.Add(null);
+                vertexList.Add(null);
 
                 dXcurr = dashLine.Blank.Value * xCoef;
                 dYcurr = dashLine.Blank.Value * yCoef;
@@ -225,7 +225,7 @@ namespace SDKImporter.Zuken.CR5000.PCB
                 }
                 
                 lastPt = new Pt(lastPt.X + dXcurr, lastPt.Y + dYcurr);
-                vertextList.Add(lastPt);
+                vertexList.Add(lastPt);
                 isLastDash = true;
             }
 
@@ -237,7 +237,7 @@ namespace SDKImporter.Zuken.CR5000.PCB
             // if last dash was drawn put end point to vertex list and return negative remaining length
             if (isLastDash)
             {
-                vertextList.Add(end);
+                vertexList.Add(end);
                 // Negative result means the dash is still open at the end point, with this much of
                 // it drawn (on earlier pieces too while no dash has ended); the next segment starts
                 // its first dash shorter by this amount so the dash pattern runs on across corners.
@@ -254,7 +254,7 @@ namespace SDKImporter.Zuken.CR5000.PCB
             return result;
         }
 
-        private static double SplitArcToDashes(Arc arc, DashLine dashLine, double offset, VertexList vertextList)
+        private static double SplitArcToDashes(Arc arc, DashLine dashLine, double offset, VertexList vertexList)
         {
             Condition.Check(dashLine != null, "DashLine is undefined.");
             Condition.Check(dashLine.Dash.HasValue, "Dash is undefined.");
@@ -280,8 +280,8 @@ namespace SDKImporter.Zuken.CR5000.PCB
             // still written, with the pen lifted after it, so its width is passed on.
             if (offset > 0)
             {
-                vertextList.Add(arc.Begin);
-                vertextList.Add(null);
+                vertexList.Add(arc.Begin);
+                vertexList.Add(null);
                 double blankAngle = Utils.RadiansToDegrees(offset / arc.R.Value);
                 if (startAngle + blankAngle >= endAngle)
                 {
@@ -323,8 +323,8 @@ namespace SDKImporter.Zuken.CR5000.PCB
                     R = arc.R,
                 };
 
-                vertextList.Add(newArc);
-                vertextList.Add(null);
+                vertexList.Add(newArc);
+                vertexList.Add(null);
                 isLastDash = false;
 
                 dAngle = Utils.RadiansToDegrees(dashLine.Blank.Value / arc.R.Value);
@@ -361,7 +361,7 @@ namespace SDKImporter.Zuken.CR5000.PCB
                     R = arc.R,
                 };
 
-                vertextList.Add(newArc);
+                vertexList.Add(newArc);
                 result = offset - remainingLength;
             }
             else
