@@ -493,7 +493,7 @@ namespace SDKImporter.Zuken.CR5000.PCB
 
             // x & y coordinates of the center of the arc
 
-            double c1, cY;
+            double cX, cY;
 
             double greaterAngle = Math.Abs(nextAngle + prevAngle);
             greaterAngle /= 2;
@@ -507,7 +507,7 @@ namespace SDKImporter.Zuken.CR5000.PCB
 
             // Rounded to the ninth decimal, not to whole units: a footprint's units are
             // millimetres.
-            c1 = Math.Round(p * Math.Cos(Utils.DegreesToRadians(greaterAngle)), 9);
+            cX = Math.Round(p * Math.Cos(Utils.DegreesToRadians(greaterAngle)), 9);
             cY = Math.Round(p * Math.Sin(Utils.DegreesToRadians(greaterAngle)), 9);
 
             CRLib.PCB.Arc resultArc = new Arc();
@@ -526,7 +526,7 @@ namespace SDKImporter.Zuken.CR5000.PCB
             {
                 resultArc.Direction = (nextAngle > prevAngle) ? ArcDirection.CW : ArcDirection.CCW;
             }
-            resultArc.PhysicalCenter = new CRLib.CoordPoint(c1x*c1 + currPt.X, c1y*cY + currPt.Y);
+            resultArc.PhysicalCenter = new CRLib.CoordPoint(c1x*cX + currPt.X, c1y*cY + currPt.Y);
 
             return resultArc;
         }
