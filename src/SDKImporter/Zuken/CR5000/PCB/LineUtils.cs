@@ -398,7 +398,7 @@ namespace SDKImporter.Zuken.CR5000.PCB
             Condition.Check(currPt.Tarc != null, "currPt tarc is not assigned.");
             Condition.Check(currPt.Tarc.R.HasValue, "currPt tarc radius is not assigned.");
 
-            double minX, minY, maxX, maxY;
+            double beginX, beginY, endX, endY;
 
             double prevAngle = GeometryUtils.CartesianAngle(prevPt.X - currPt.X, prevPt.Y - currPt.Y);
             double nextAngle = GeometryUtils.CartesianAngle(nextPt.X - currPt.X, nextPt.Y - currPt.Y);
@@ -443,12 +443,12 @@ namespace SDKImporter.Zuken.CR5000.PCB
             double a2 = currNextDiff - b;
 
             // coordinates of the begin point of the arc
-            minX = ((a1 * currPt.X + b * prevPt.X) / (a1 + b));
-            minY = ((a1 * currPt.Y + b * prevPt.Y) / (a1 + b));
+            beginX = ((a1 * currPt.X + b * prevPt.X) / (a1 + b));
+            beginY = ((a1 * currPt.Y + b * prevPt.Y) / (a1 + b));
 
             // coordinates of the end point of the arc
-            maxX = ((a2 * currPt.X + b * nextPt.X) / (a2 + b));
-            maxY = ((a2 * currPt.Y + b * nextPt.Y) / (a2 + b));
+            endX = ((a2 * currPt.X + b * nextPt.X) / (a2 + b));
+            endY = ((a2 * currPt.Y + b * nextPt.Y) / (a2 + b));
 
             int c1x = 1, c1y = 1;
 
@@ -512,8 +512,8 @@ namespace SDKImporter.Zuken.CR5000.PCB
 
             CRLib.PCB.Arc resultArc = new Arc();
 
-            resultArc.Begin = new Pt(minX, minY);
-            resultArc.End = new Pt(maxX, maxY);
+            resultArc.Begin = new Pt(beginX, beginY);
+            resultArc.End = new Pt(endX, endY);
             resultArc.R = currPt.Tarc.R;
 
             // The turn direction depends on whether the short way between the two directions
