@@ -20,9 +20,9 @@ namespace SDKImporter.Zuken.CR5000.PCB
         private readonly List<IDPair> addedLayerPairs = new List<IDPair>();
         private readonly Dictionary<string, IPCB_Net> nets = new Dictionary<string, IPCB_Net>();
         private readonly List<IPCB_Contour> boardCutouts = new List<IPCB_Contour>();
-        private readonly Dictionary<PCBFootprintPadstack, IPCB_ObjectClass> padClassesCash = new Dictionary<PCBFootprintPadstack, IPCB_ObjectClass>();
-        private readonly Dictionary<string, IPCB_ObjectClass> compClassesCash = new Dictionary<string, IPCB_ObjectClass>();
-        private readonly HashSet<string> netClassesCash = new HashSet<string>();
+        private readonly Dictionary<PCBFootprintPadstack, IPCB_ObjectClass> padClassesCache = new Dictionary<PCBFootprintPadstack, IPCB_ObjectClass>();
+        private readonly Dictionary<string, IPCB_ObjectClass> compClassesCache = new Dictionary<string, IPCB_ObjectClass>();
+        private readonly HashSet<string> netClassesCache = new HashSet<string>();
 
         private IPCB_Board altiumBoard;
         private VertexList boardOutline;
@@ -445,20 +445,20 @@ namespace SDKImporter.Zuken.CR5000.PCB
 
             IPCB_ObjectClass padClass;
 
-            if (padClassesCash.TryGetValue(padstack, out padClass))
+            if (padClassesCache.TryGetValue(padstack, out padClass))
             {
                 return padClass;
             }
             padClass = GlobalVars.PCBServer.PCBClassFactoryByClassMember(TClassMemberKind.eClassMember_Pad);
             padClass.SetState_Name(padstack.Name);
             AltiumBoard.AddPCBObject(padClass);
-            padClassesCash.Add(padstack, padClass);
+            padClassesCache.Add(padstack, padClass);
             return padClass;
         }
 
         protected IEnumerable<PCBFootprintPadstack> GetUsedFootprintPadstacks()
         {
-            return padClassesCash.Keys;
+            return padClassesCache.Keys;
         }
 
         protected override IPCB_Pad CreatePadstackPCBPrimitive(IPCB_Primitive pcbContainer, PCBPadstack padstack, ILogSection logSection)
@@ -777,7 +777,7 @@ namespace SDKImporter.Zuken.CR5000.PCB
             oclass.SetState_SuperClass(false);
             oclass.SetState_Name(compClassName);
             AltiumBoard.AddPCBObject(oclass);
-            compClassesCash.Add(compClassName,oclass);
+            compClassesCache.Add(compClassName,oclass);
             return oclass;
         }
 
@@ -789,7 +789,7 @@ namespace SDKImporter.Zuken.CR5000.PCB
             }
 
             IPCB_ObjectClass oclass;
-            if (compClassesCash.TryGetValue(compClassName,out oclass))
+            if (compClassesCache.TryGetValue(compClassName,out oclass))
             {
                 return oclass;
             }
@@ -1352,7 +1352,7 @@ namespace SDKImporter.Zuken.CR5000.PCB
                 return null;
             }
 
-            if (netClassesCash.Contains(netGroup.Name))
+            if (netClassesCache.Contains(netGroup.Name))
             {
                 return netGroup.Name;
             }
@@ -1367,7 +1367,7 @@ namespace SDKImporter.Zuken.CR5000.PCB
             }
 
             AltiumBoard.AddPCBObject(altiumClass);
-            netClassesCash.Add(netGroup.Name);
+            netClassesCache.Add(netGroup.Name);
             return netGroup.Name;
         }
 
