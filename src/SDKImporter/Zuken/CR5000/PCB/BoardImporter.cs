@@ -1222,7 +1222,7 @@ namespace SDKImporter.Zuken.CR5000.PCB
             }
 
             //import clearances between different net groups
-            Dictionary<PCBDesignRuleStack, HashSet<PCBNetGroupGroup>> netGrupsByStacks = GetNetGroupsByStacks();
+            Dictionary<PCBDesignRuleStack, HashSet<PCBNetGroupGroup>> netGroupsByStacks = GetNetGroupsByStacks();
             //calculate progress bar values
             int progressMaximum = layersWithStacksByUnits.Values.Count();
             int progress = 0;
@@ -1232,7 +1232,7 @@ namespace SDKImporter.Zuken.CR5000.PCB
             {
                 var designRuleUnit = unitWithstacks.Key;
                 var layersWithStacks = unitWithstacks.Value;
-                var ng1LayerWithNetGrups = new Dictionary<int, HashSet<PCBNetGroupGroup>>(); //first set of Queries
+                var ng1LayerWithNetGroups = new Dictionary<int, HashSet<PCBNetGroupGroup>>(); //first set of Queries
                 //for current DesignRuleUnit we have LayersWithStacks. Covert stacks to NetGroups
                 foreach (var layerWithStacksKVP in layersWithStacks)
                 {
@@ -1240,20 +1240,20 @@ namespace SDKImporter.Zuken.CR5000.PCB
                     foreach (PCBDesignRuleStack stack in layerWithStacksKVP.Value)
                     {
                         HashSet<PCBNetGroupGroup> netGroupsOfStack;
-                        if (!ng1LayerWithNetGrups.TryGetValue(layer, out netGroupsOfStack))
+                        if (!ng1LayerWithNetGroups.TryGetValue(layer, out netGroupsOfStack))
                         {
                             netGroupsOfStack = new HashSet<PCBNetGroupGroup>();
-                            ng1LayerWithNetGrups.Add(layer, netGroupsOfStack);
+                            ng1LayerWithNetGroups.Add(layer, netGroupsOfStack);
                         }
                         HashSet<PCBNetGroupGroup> stackNetGroupGroups;
-                        if (netGrupsByStacks.TryGetValue(stack, out stackNetGroupGroups))
+                        if (netGroupsByStacks.TryGetValue(stack, out stackNetGroupGroups))
                         {
                             netGroupsOfStack.UnionWith(stackNetGroupGroups);
                         }
                     }
                 }
                 //every NetGroupGroup have criteria to make. Create rule for every NetGroup, as it listed in NetGroupGroup
-                foreach (var layerNGs in ng1LayerWithNetGrups)
+                foreach (var layerNGs in ng1LayerWithNetGroups)
                 {
                     int layer = layerNGs.Key;
                     foreach (PCBNetGroupGroup ngGroup in layerNGs.Value)
