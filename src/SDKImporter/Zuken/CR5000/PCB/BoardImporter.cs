@@ -1937,7 +1937,7 @@ namespace SDKImporter.Zuken.CR5000.PCB
         
             ImportPowerPlaneClearanceRules();
             ImportPowerPlaneConnectStyleRule();
-            ImportPolygoneConnectStyleRule();
+            ImportPolygonConnectStyleRule();
 
             ImportManufacturingRules();
 
@@ -2291,10 +2291,10 @@ namespace SDKImporter.Zuken.CR5000.PCB
 
                 // Polygons are repoured ordered by layer first. On the same layer the order is
                 // decided by CompareRect, so the pour order is deterministic.
-                polygons.Sort((polygone1, polygone2) =>
+                polygons.Sort((polygon1, polygon2) =>
                 {
-                    TV6_Layer layer1 = polygone1.GetState_Layer();
-                    TV6_Layer layer2 = polygone2.GetState_Layer();
+                    TV6_Layer layer1 = polygon1.GetState_Layer();
+                    TV6_Layer layer2 = polygon2.GetState_Layer();
                     if (layer1 > layer2)
                     {
                         return 1;
@@ -2304,8 +2304,8 @@ namespace SDKImporter.Zuken.CR5000.PCB
                         return -1;
                     }
 
-                    global::PCB.CoordRect rect1 = polygone1.BoundingRectangle();
-                    global::PCB.CoordRect rect2 = polygone2.BoundingRectangle();
+                    global::PCB.CoordRect rect1 = polygon1.BoundingRectangle();
+                    global::PCB.CoordRect rect2 = polygon2.BoundingRectangle();
 
 
                     return CompareRect(rect1, rect2);
@@ -2338,19 +2338,19 @@ namespace SDKImporter.Zuken.CR5000.PCB
         /// sorts after the one that encloses it. Rectangles that do not nest are ordered by area,
         /// smaller first. Identical rectangles compare as 0.
         /// </summary>
-        private int CompareRect(global::PCB.CoordRect polygoneRect1, global::PCB.CoordRect polygoneRect2)
+        private int CompareRect(global::PCB.CoordRect polygonRect1, global::PCB.CoordRect polygonRect2)
         {
             //two rectangles are equals if they are on each in.
-            if (CoordRectHelper.IsRectOnOrIn(polygoneRect1, polygoneRect2) &&
-                CoordRectHelper.IsRectOnOrIn(polygoneRect2, polygoneRect1))
+            if (CoordRectHelper.IsRectOnOrIn(polygonRect1, polygonRect2) &&
+                CoordRectHelper.IsRectOnOrIn(polygonRect2, polygonRect1))
             {
                 return 0;
             }
-            if (CoordRectHelper.IsRectOnOrIn(polygoneRect1, polygoneRect2))
+            if (CoordRectHelper.IsRectOnOrIn(polygonRect1, polygonRect2))
             {
                 return 1;
             }
-            if (CoordRectHelper.IsRectOnOrIn(polygoneRect2, polygoneRect1))
+            if (CoordRectHelper.IsRectOnOrIn(polygonRect2, polygonRect1))
             {
                 return -1;
             }
@@ -2358,14 +2358,14 @@ namespace SDKImporter.Zuken.CR5000.PCB
 
             // Multiplying by 1.0 first makes the product a double. For example, 100000 by 100000
             // gives 1e10 without int overflow.
-            double polygone1Area = 1.0 * CoordRectHelper.Width(polygoneRect1) * CoordRectHelper.Height(polygoneRect1);
-            double polygone2Area = 1.0 * CoordRectHelper.Width(polygoneRect2) * CoordRectHelper.Height(polygoneRect2);
+            double polygon1Area = 1.0 * CoordRectHelper.Width(polygonRect1) * CoordRectHelper.Height(polygonRect1);
+            double polygon2Area = 1.0 * CoordRectHelper.Width(polygonRect2) * CoordRectHelper.Height(polygonRect2);
 
-            if (polygone1Area < polygone2Area)
+            if (polygon1Area < polygon2Area)
             {
                 return -1;
             }
-            if (polygone1Area > polygone2Area)
+            if (polygon1Area > polygon2Area)
             {
                 return 1;
             }
@@ -2576,7 +2576,7 @@ namespace SDKImporter.Zuken.CR5000.PCB
             AltiumBoard.AddPCBObject(rule);
         }
 
-        private void ImportPolygoneConnectStyleRule()
+        private void ImportPolygonConnectStyleRule()
         {
             RemoveDefaultRule(TRuleKind.eRule_PolygonConnectStyle);
 
