@@ -556,7 +556,7 @@ namespace SDKImporter.Zuken.CR5000.PCB
         {
             uint lowLayerID = lowLayer.GetID();
             uint highLayerID = highLayer.GetID();
-            if (lowLayerID!=1 || highLayerID!=32 )
+            if (lowLayerID!=(uint) TV6_Layer.eTopLayer || highLayerID!=(uint) TV6_Layer.eBottomLayer )
             {
                 IDPair idPair = new IDPair(lowLayerID, highLayerID);
                 if (!addedLayerPairs.Contains(idPair))
