@@ -2147,7 +2147,7 @@ namespace SDKImporter.Zuken.CR5000.PCB
                         IPCB_Component component = region.GetState_Component();
                         cName = component.GetState_Name().GetState_Text();
 
-                        IPCB_GroupIterator iter = ((IPCB_Group)component).GroupIterator_Create();
+                        IPCB_GroupIterator iter = component.GroupIterator_Create();
                         try
                         {
                             IPCB_LayerSet cLayerSet = GlobalVars.PCBServer.LayerSet().EmptySet();
@@ -2163,7 +2163,7 @@ namespace SDKImporter.Zuken.CR5000.PCB
                                 // lies inside the region contour. Pad shape overlap is not tested.
                                 if (PointInContour(pad.GetState_XLocation(), pad.GetState_YLocation(), polygon))
                                 {
-                                    IPCB_Net padNet = ((IPCB_Primitive) pad).GetState_Net();
+                                    IPCB_Net padNet = pad.GetState_Net();
                                     if (padNet != null)
                                     {
                                         // The clone takes the net of the first pad found inside
@@ -2181,7 +2181,7 @@ namespace SDKImporter.Zuken.CR5000.PCB
                         }
                         finally
                         {
-                            ((IPCB_Group)component).GroupIterator_Destroy(ref iter);
+                            component.GroupIterator_Destroy(ref iter);
                         }
                     }
                     else
@@ -2203,7 +2203,7 @@ namespace SDKImporter.Zuken.CR5000.PCB
                                 IPCB_GeometricPolygon polygon = region.GetGeometricPolygon();
                                 if (PointInContour(pad.GetState_XLocation(), pad.GetState_YLocation(), polygon))
                                 {
-                                    IPCB_Net padNet = ((IPCB_Primitive)pad).GetState_Net();
+                                    IPCB_Net padNet = pad.GetState_Net();
                                     if (padNet != null)
                                     {
                                         if (net == null)
