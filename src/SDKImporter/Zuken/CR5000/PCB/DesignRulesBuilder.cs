@@ -138,7 +138,7 @@ namespace SDKImporter.Zuken.CR5000.PCB {
 
             patterWidthNode.IterateChilds((EDIFNode node, EDIFNode child) => {
                 if (child.NameIs("width")) {
-                    PCBPatternWidth pcbPatterWidth = BuilWidth(child);
+                    PCBPatternWidth pcbPatterWidth = BuildWidth(child);
                     if (pcbPatterWidth != null) {
                         DesignRulesDocument.PatternWidth.Add(pcbPatterWidth);
                     }
@@ -154,7 +154,7 @@ namespace SDKImporter.Zuken.CR5000.PCB {
         /// Returns null when the width value or the shape is missing. The caller then skips the
         /// entry.
         /// </summary>
-        private PCBPatternWidth BuilWidth(EDIFNode widthNode) {
+        private PCBPatternWidth BuildWidth(EDIFNode widthNode) {
             widthNode.CheckName("width");
 
             PCBPatternWidth patterWidth = new PCBPatternWidth(GetNodeValueAsCoord(widthNode, 1));
