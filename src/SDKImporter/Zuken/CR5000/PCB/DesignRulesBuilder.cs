@@ -133,14 +133,14 @@ namespace SDKImporter.Zuken.CR5000.PCB {
             });
         }
 
-        private void BuildPatternWidth(EDIFNode patterWidthNode) {
-            patterWidthNode.CheckName("patternWidth");
+        private void BuildPatternWidth(EDIFNode patternWidthNode) {
+            patternWidthNode.CheckName("patternWidth");
 
-            patterWidthNode.IterateChilds((EDIFNode node, EDIFNode child) => {
+            patternWidthNode.IterateChilds((EDIFNode node, EDIFNode child) => {
                 if (child.NameIs("width")) {
-                    PCBPatternWidth pcbPatterWidth = BuildWidth(child);
-                    if (pcbPatterWidth != null) {
-                        DesignRulesDocument.PatternWidth.Add(pcbPatterWidth);
+                    PCBPatternWidth pcbPatternWidth = BuildWidth(child);
+                    if (pcbPatternWidth != null) {
+                        DesignRulesDocument.PatternWidth.Add(pcbPatternWidth);
                     }
                 }
                 else {
@@ -157,11 +157,11 @@ namespace SDKImporter.Zuken.CR5000.PCB {
         private PCBPatternWidth BuildWidth(EDIFNode widthNode) {
             widthNode.CheckName("width");
 
-            PCBPatternWidth patterWidth = new PCBPatternWidth(GetNodeValueAsCoord(widthNode, 1));
+            PCBPatternWidth patternWidth = new PCBPatternWidth(GetNodeValueAsCoord(widthNode, 1));
 
             widthNode.IterateChilds((EDIFNode node, EDIFNode child) => {
                 if (child.NameIs("shape")) {
-                    patterWidth.Shape = StrToPatterWidthShape(GetNodeValue(child, 1));
+                    patternWidth.Shape = StrToPatterWidthShape(GetNodeValue(child, 1));
                 }
                 else {
                     LogWarning(String.Format("Unknown child {0} of {1}.", child, node));
@@ -171,11 +171,11 @@ namespace SDKImporter.Zuken.CR5000.PCB {
 
             // A shape that stays UNKNOWN, whether it was absent or not recognised, rejects the
             // entry just as a missing width does.
-            if (!patterWidth.Width.HasValue || patterWidth.Shape == PatterWidthShape.UNKNOWN) {
-                LogWarning(String.Format("Cannot import {0} because width is undefined.", patterWidth));
+            if (!patternWidth.Width.HasValue || patternWidth.Shape == PatterWidthShape.UNKNOWN) {
+                LogWarning(String.Format("Cannot import {0} because width is undefined.", patternWidth));
                 return null;
             }
-            return patterWidth;
+            return patternWidth;
         }
 
 
@@ -212,9 +212,9 @@ namespace SDKImporter.Zuken.CR5000.PCB {
                 else if (child.NameIs("markingRule")) {
                 }
                 else if (child.NameIs("designRuleUnit")) {
-                    PCBDesignRuleUnit ruleUint = BuildDesignRuleUnit(child);
-                    if (ruleUint != null) {
-                        DesignRulesDocument.DesignRuleUnits.Add(ruleUint);
+                    PCBDesignRuleUnit ruleUnit = BuildDesignRuleUnit(child);
+                    if (ruleUnit != null) {
+                        DesignRulesDocument.DesignRuleUnits.Add(ruleUnit);
                     }
                 }
                 else if (child.NameIs("designRuleStack")) {
