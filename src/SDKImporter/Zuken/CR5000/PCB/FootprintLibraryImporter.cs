@@ -124,13 +124,13 @@ namespace SDKImporter.Zuken.CR5000.PCB
                 SetBoardDisplayUnits();
 
                 //---ライブラリードキュメントを開いた時の現在のフッﾀﾟｰﾝを作図前に削除しておく
-                PCB.IPCB_LibComponent currentLibrary = PCB.IPCB_LibraryHelper.GetState_CurrentComponent(PcbLibrary);
-                if (currentLibrary != null)
+                PCB.IPCB_LibComponent currentLibComponent = PCB.IPCB_LibraryHelper.GetState_CurrentComponent(PcbLibrary);
+                if (currentLibComponent != null)
                 {
                     // Runs after PreProcess and before any import, so that the finished library
                     // holds only imported footprints. RemoveComponent takes the component by ref
                     // and only runs when a current component exists.
-                    PCB.IPCB_LibraryHelper.RemoveComponent(PcbLibrary, ref currentLibrary);
+                    PCB.IPCB_LibraryHelper.RemoveComponent(PcbLibrary, ref currentLibComponent);
                 }
 
                 SetupLayers();
@@ -321,14 +321,14 @@ namespace SDKImporter.Zuken.CR5000.PCB
         {
             // Only footprint padstacks are expected; any other padstack type makes this cast throw
             // InvalidCastException.
-            var fpPad = (CRLib.PCB.PCBFootprintFpadstack)padstack;
+            var fpadstack = (CRLib.PCB.PCBFootprintFpadstack)padstack;
 
             // Without a footprint padstack there is nothing to test, so the result is false.
-            if (fpPad.FootprintPadstack != null)
+            if (fpadstack.FootprintPadstack != null)
             {
                 // A padstack counts as a via when it is a buildup via or its through mode is
                 // THROUGH. A null or false IsBuildupVia falls through to the through-mode check.
-                if (fpPad.FootprintPadstack.IsBuildupVia.HasValue)
+                if (fpadstack.FootprintPadstack.IsBuildupVia.HasValue)
                 {
                     if (padstack.FootprintPadstack.IsBuildupVia.Value == true)
                     {
@@ -337,7 +337,7 @@ namespace SDKImporter.Zuken.CR5000.PCB
                     }
                 }
 
-                if (fpPad.FootprintPadstack.ThroughMode == CRLib.PCB.FootprintPadstackThroughMode.THROUGH) { return true; };
+                if (fpadstack.FootprintPadstack.ThroughMode == CRLib.PCB.FootprintPadstackThroughMode.THROUGH) { return true; };
             }
 
             return false;
@@ -369,7 +369,7 @@ namespace SDKImporter.Zuken.CR5000.PCB
         /// <returns></returns>
         public override bool Adjust()
         {
-            bool lowerLayerDefault = false;
+            bool anyEmptyLayer = false;
             foreach (LayerMappingRecord record in LayerMap)
             {
                 // Only records that are still unmapped and carry a source layer are looked at. A
@@ -385,14 +385,14 @@ namespace SDKImporter.Zuken.CR5000.PCB
                     if (crLayer != null)
                     {
                         PCB.V7_Layer layerV7 = AltiumLayerByFootprintLayer(crLayer);
-                        lowerLayerDefault = lowerLayerDefault || IsEmptyLayer(layerV7);
+                        anyEmptyLayer = anyEmptyLayer || IsEmptyLayer(layerV7);
                         SetLayerMapping(record, layerV7);
                     }
                 }
             }
             // Returns false once any mapped target layer is empty. Such records are still mapped,
             // so the return value only reports this and does not undo any mapping.
-            return !lowerLayerDefault;
+            return !anyEmptyLayer;
         }
     }
     #endregion
