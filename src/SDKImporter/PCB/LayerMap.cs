@@ -73,7 +73,7 @@ namespace SDKImporter.PCB
         public void CopyTo(Object argLayerMapping)
         {
             (argLayerMapping as ILayerMapping).Set_LayerName(this.Get_LayerName());
-            (argLayerMapping as ILayerMapping).Set_MappedPCBLayer_V7((IV7_Layer)(this.Get_MappedPCBLayer_V7()));
+            (argLayerMapping as ILayerMapping).Set_MappedPCBLayer_V7(this.Get_MappedPCBLayer_V7());
         }
     }
     

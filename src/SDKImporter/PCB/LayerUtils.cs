@@ -14,7 +14,7 @@ namespace SDKImporter.PCB
             var iterator = IPCB_LayerUtilsHelper.LayerIterator_PossibleSummer09Layers(IPCB_ServerInterfaceHelper.LayerUtils(GlobalVars.PCBServer));
             while (iterator.Next())
             {
-                var layer = new V7_Layer((IV7_Layer)iterator.Layer());
+                var layer = new V7_Layer(iterator.Layer());
 
                 if (layer.IsEditableSafe() || layer.ID == 0)
                 {
