@@ -107,13 +107,13 @@ namespace SDKImporter.PCB
         {
             get
             {
-                TLayerConstant layerConstant = 0;
+                TLayerConstant layerConstant = TLayerConstant.eNoLayerConstant;
                 if (LayerV7.IsMechanicalLayer()) layerConstant = TLayerConstant.eMechanicalLayers;
                 else if (LayerV7.IsInternalPlaneLayer()) layerConstant = TLayerConstant.ePlaneLayers;
                 else if (LayerV7.IsSignalLayer()) layerConstant = TLayerConstant.eSignalLayers;
                 else if (LayerV7.IsMidLayer()) layerConstant = TLayerConstant.ePCB3Dv6MidLayers;
 
-                if (layerConstant != 0)
+                if (layerConstant != TLayerConstant.eNoLayerConstant)
                 {
                     return LayerV7.LayerConstantToString(layerConstant);
                 }
