@@ -191,7 +191,7 @@ namespace SDKImporter.Zuken.CR5000.SCH
 
                 try
                 {
-                    this.ImportInstanсes(schDocument, page.Instances, pageLS);
+                    this.ImportInstances(schDocument, page.Instances, pageLS);
                     this.ImportPortImplementations(schDocument, page.PortImplementations, pageLS);
                     this.ImportNets(schDocument, page.Nets);
                     this.ImportCommentGraphics(schDocument, page.CommentGraphics, OwnerId);
@@ -435,7 +435,7 @@ namespace SDKImporter.Zuken.CR5000.SCH
         }
 
         /// <summary>
-        ///     Imports the instanсes.
+        ///     Imports the instances.
         /// </summary>
         /// <param name="document">
         ///     The target document.
@@ -446,7 +446,7 @@ namespace SDKImporter.Zuken.CR5000.SCH
         /// <param name="logSection">
         /// The log Section.
         /// </param>
-        private void ImportInstanсes(ISch_Document document, SCHInstanceList instances, ILogSection logSection)
+        private void ImportInstances(ISch_Document document, SCHInstanceList instances, ILogSection logSection)
         {
             Condition.Check(document != null, "Document is undefined.");
             Condition.Check(instances != null, "Instances is undefined.");
