@@ -1070,11 +1070,11 @@ namespace SDKImporter.Zuken.CR5000.SCH
             }
 
             // additionalRotation is used only for power objects; other objects ignore it.
-            SetOrienationOfGraphicalObject(obj, display.Orientation, point, additionalRotation.Value);
+            SetOrientationOfGraphicalObject(obj, display.Orientation, point, additionalRotation.Value);
         }
 
         /// <summary>
-        /// Sets the orienation of graphical object.
+        /// Sets the orientation of graphical object.
         /// </summary>
         /// <param name="obj">
         /// The object.
@@ -1088,7 +1088,7 @@ namespace SDKImporter.Zuken.CR5000.SCH
         /// <param name="additionalRotation">
         /// The optional additional rotation.
         /// </param>
-        private void SetOrienationOfGraphicalObject(ISch_GraphicalObject obj, SchOrientation orientation, Point origin, TRotationBy90 additionalRotation = TRotationBy90.e0Degrees)
+        private void SetOrientationOfGraphicalObject(ISch_GraphicalObject obj, SchOrientation orientation, Point origin, TRotationBy90 additionalRotation = TRotationBy90.e0Degrees)
         {
             var objId = ISch_BasicContainerHelper.GetState_ObjectId(obj);
             // Power objects take a separate path so that the rotation derived from their
@@ -1567,7 +1567,7 @@ namespace SDKImporter.Zuken.CR5000.SCH
                 // false, which logs a warning and stops a component being created in its place.
                 if (instance.Transform.Orientation == SchOrientation.MX || instance.Transform.Orientation == SchOrientation.MY)
                 {
-                    this.SetOrienationOfGraphicalObject(schBusEntry, instance.Transform.Orientation, rotationPoint);
+                    this.SetOrientationOfGraphicalObject(schBusEntry, instance.Transform.Orientation, rotationPoint);
                 }
                 else
                 {
