@@ -108,7 +108,7 @@ namespace SDKImporter.Zuken.CR5000.SCH
             throw new ImporterException("Unknown node name: " + geometryNode.Name);
         }
 
-        private Transform BuilTransform(EDIFNode transformNode)
+        private Transform BuildTransform(EDIFNode transformNode)
         {
             transformNode.CheckName("transform");
             Transform transform = new Transform();
@@ -712,7 +712,7 @@ namespace SDKImporter.Zuken.CR5000.SCH
                         LogWarning(String.Format("View with name '{0}' not found for instance: {1}.", viewName, instanceNode));
                 }
                 else if (child.NameIs("transform")) {
-                    instance.Transform = BuilTransform(child);
+                    instance.Transform = BuildTransform(child);
                 }
                 else if (child.NameIs("property")) {
                     BuildProperty(library, instance.Properties, child);
