@@ -607,7 +607,7 @@ namespace SDKImporter.Zuken.CR5000.SCH
                         net.Joined.Add(joinPair);
                 }
                 else if (child.NameIs("portList")) {
-                    var joinPairList = BuidlNetJoinPairList(child);
+                    var joinPairList = BuildNetJoinPairList(child);
                     if (joinPairList != null)
                         net.JoinedList.Add(joinPairList);
                 }
@@ -618,7 +618,7 @@ namespace SDKImporter.Zuken.CR5000.SCH
             });
         }
 
-        private SCHNetJoinPairList BuidlNetJoinPairList(EDIFNode portListNode)
+        private SCHNetJoinPairList BuildNetJoinPairList(EDIFNode portListNode)
         {
             portListNode.CheckName("portList");
 
