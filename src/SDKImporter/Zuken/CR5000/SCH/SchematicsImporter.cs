@@ -727,8 +727,8 @@ namespace SDKImporter.Zuken.CR5000.SCH
         /// </returns>
         private ISch_GraphicalObject CreateGraphicalObject(SCHInstance instance, ILogSection logSection)
         {
-            bool hadled;
-            ISch_GraphicalObject schObject = this.CreateKnownObject(instance, logSection, out hadled);
+            bool handled;
+            ISch_GraphicalObject schObject = this.CreateKnownObject(instance, logSection, out handled);
             if (schObject != null)
             {
                 return schObject;
@@ -736,7 +736,7 @@ namespace SDKImporter.Zuken.CR5000.SCH
 
             // handled is true only when a known object was recognised but could not be placed; in
             // that case null is returned and no generic component is created.
-            if (!hadled)
+            if (!handled)
             {
                 return this.CreateComponent(instance);
             }
