@@ -2868,13 +2868,13 @@ namespace SDKImporter.Zuken.CR5000.SCH
         /// </param>
         private void ImportFigure(ISch_BasicContainer schContainer, SCHFigure figure, int ownerId)
         {
-            List<ISch_GraphicalObject> pirmitives = new List<ISch_GraphicalObject>();
+            List<ISch_GraphicalObject> primitives = new List<ISch_GraphicalObject>();
             foreach (var geometry in figure.Geometries)
             {
-                this.CreateGeometryPrimitives(geometry, pirmitives);
+                this.CreateGeometryPrimitives(geometry, primitives);
             }
 
-            foreach (ISch_GraphicalObject primitive in pirmitives)
+            foreach (ISch_GraphicalObject primitive in primitives)
             {
                 if (figure.FigureGroup.Color.HasValue)
                 {
