@@ -1311,8 +1311,8 @@ namespace SDKImporter.Zuken.CR5000.SCH
                         schLabel.SetState_Color(display.FigureGroup.Color.Value);
                     }
 
-                    var num = CalcFontSize(display.FigureGroup.TextHeight);
-                    var font = GlobalVars.SCHServer.GetState_FontManager().GetFontID(num, 0, false, false, false, false, "Courier New");
+                    var fontSize = CalcFontSize(display.FigureGroup.TextHeight);
+                    var font = GlobalVars.SCHServer.GetState_FontManager().GetFontID(fontSize, 0, false, false, false, false, "Courier New");
                     schLabel.SetState_FontId(font);
                     break;
 
@@ -2731,13 +2731,13 @@ namespace SDKImporter.Zuken.CR5000.SCH
                     schPin.SetState_ShowDesignator(designatorDisplay.FigureGroup.Visible.Value);
                     schPin.SetState_Name_PositionMode(1);
                     var distance = GeometryUtils.GetDistanceBetweenPoints(portImpl.ConnectLocation.X, portImpl.ConnectLocation.Y, designatorDisplay.Origin.X, designatorDisplay.Origin.Y);
-                    var num = CalcFontSize(designatorDisplay.FigureGroup.TextHeight);
-                    var font = GlobalVars.SCHServer.GetState_FontManager().GetFontID(num, 0, false, false, false, false, "Courier New");
+                    var fontSize = CalcFontSize(designatorDisplay.FigureGroup.TextHeight);
+                    var font = GlobalVars.SCHServer.GetState_FontManager().GetFontID(fontSize, 0, false, false, false, false, "Courier New");
                     schPin.SetState_Designator_FontMode(1);
                     schPin.SetState_Designator_CustomFontID(font);
                     // The margin is the distance from the pin's connect point to the text origin,
                     // less the justification offset, taken as an absolute value.
-                    schPin.SetState_Designator_CustomPosition_Margin(System.Math.Abs(AltiumCoord(distance) - strLen(designator, num, designatorDisplay.Justify)));
+                    schPin.SetState_Designator_CustomPosition_Margin(System.Math.Abs(AltiumCoord(distance) - strLen(designator, fontSize, designatorDisplay.Justify)));
                 }
             }
 
@@ -2757,11 +2757,11 @@ namespace SDKImporter.Zuken.CR5000.SCH
                     schPin.SetState_ShowName(nameDisplay.FigureGroup.Visible.Value);
                     schPin.SetState_Name_PositionMode(1);
                     var distance = GeometryUtils.GetDistanceBetweenPoints(portImpl.ConnectLocation.X, portImpl.ConnectLocation.Y, nameDisplay.Origin.X, nameDisplay.Origin.Y);
-                    var num = CalcFontSize(nameDisplay.FigureGroup.TextHeight);
-                    var font = GlobalVars.SCHServer.GetState_FontManager().GetFontID(num, 0, false, false, false, false, "Courier New");
+                    var fontSize = CalcFontSize(nameDisplay.FigureGroup.TextHeight);
+                    var font = GlobalVars.SCHServer.GetState_FontManager().GetFontID(fontSize, 0, false, false, false, false, "Courier New");
                     schPin.SetState_Name_FontMode(1);
                     schPin.SetState_Name_CustomFontID(font);
-                    schPin.SetState_Name_CustomPosition_Margin(System.Math.Abs(AltiumCoord(distance) - strLen(name, num, nameDisplay.Justify)));
+                    schPin.SetState_Name_CustomPosition_Margin(System.Math.Abs(AltiumCoord(distance) - strLen(name, fontSize, nameDisplay.Justify)));
                 }
             }
 
