@@ -2501,26 +2501,26 @@ namespace SDKImporter.Zuken.CR5000.SCH
                             }
                         }
 
-                        var label2 = portInstance.Properties.FindByName("PIN_TEXT");
-                        if (label2 != null)
+                        var pinText = portInstance.Properties.FindByName("PIN_TEXT");
+                        if (pinText != null)
                         {
                             if (string.IsNullOrEmpty(pinDesignator))
                             {
-                                pinDesignator = label2.Value;
-                                designatorDisplay = label2.StringDisplay;
+                                pinDesignator = pinText.Value;
+                                designatorDisplay = pinText.StringDisplay;
                             }
-                            else if (string.IsNullOrEmpty(pinName) && label2.StringDisplay != null)
+                            else if (string.IsNullOrEmpty(pinName) && pinText.StringDisplay != null)
                             {
-                                pinName = label2.Value;
-                                nameDisplay = label2.StringDisplay.DeepCopy();
+                                pinName = pinText.Value;
+                                nameDisplay = pinText.StringDisplay.DeepCopy();
                                 nameDisplay.Origin.MoveBy(-instance.Transform.Origin.X, -instance.Transform.Origin.Y);
                                 rotBack(instance, nameDisplay);
                             }
-                            else if (label2.StringDisplay != null && label2.Value != null)
+                            else if (pinText.StringDisplay != null && pinText.Value != null)
                             {
-                                StringDisplay clone = label2.StringDisplay.DeepCopy();
+                                StringDisplay clone = pinText.StringDisplay.DeepCopy();
                                 clone.Origin.MoveBy(-instance.Transform.Origin.X, -instance.Transform.Origin.Y);
-                                this.ImportText(comp, label2.Value, clone, ownerId);
+                                this.ImportText(comp, pinText.Value, clone, ownerId);
                             }
                         }
                     }
