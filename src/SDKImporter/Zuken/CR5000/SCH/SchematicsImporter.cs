@@ -2028,12 +2028,12 @@ namespace SDKImporter.Zuken.CR5000.SCH
             initialRotation = TRotationBy90.e0Degrees;
             Pt initialOffset = null;
 
-            var portInstance = instance.View.Symbol.PortImplementations.FirstOrDefault();
-            if (portInstance != null)
+            var portImpl = instance.View.Symbol.PortImplementations.FirstOrDefault();
+            if (portImpl != null)
             {
                 // The first port of the symbol gives the offset; if the symbol has no port, the
                 // offset comes from the parent port's nearest net join point instead.
-                initialOffset = portInstance.ConnectLocation;
+                initialOffset = portImpl.ConnectLocation;
             }
             else if (instance.ParentPort != null)
             {
