@@ -568,17 +568,17 @@ namespace SDKImporter.Zuken.CR5000.SCH
                         positionInLine++;
 
                         // position of the page in the grid
-                        int j1 = ((positionInLine - 1) / countByX) + 1;
-                        int j2 = ((positionInLine - 1) % countByX) + 1;
+                        int row = ((positionInLine - 1) / countByX) + 1;
+                        int column = ((positionInLine - 1) % countByX) + 1;
 
                         var pageSize = new PageSize();
-                        pageSize.Pt1 = new Pt(((j2 - 1) * minWidth) + margin, ((j1 - 1) * minHeight) + margin);
-                        pageSize.Pt2 = new Pt(j2 * minWidth - margin, j1 * minHeight - margin);
+                        pageSize.Pt1 = new Pt(((column - 1) * minWidth) + margin, ((row - 1) * minHeight) + margin);
+                        pageSize.Pt2 = new Pt(column * minWidth - margin, row * minHeight - margin);
 
                         // The symbol is placed at the cell's left X and its upper Y (the higher Y
                         // value), the same corner that SetSizeAndPositionOfSheetSymbol uses as a
                         // placement point.
-                        var posInst = new Pt(((j2 - 1) * minWidth) + margin, j1 * minHeight - margin);
+                        var posInst = new Pt(((column - 1) * minWidth) + margin, row * minHeight - margin);
                         ISch_SheetSymbol block = (ISch_SheetSymbol)CreateSCHObject(TObjectId.eSheetSymbol);
                         block.SetState_OwnerPartId(OwnerId);
                         string text = page.UniqueName + ".SchDoc";
