@@ -1691,8 +1691,8 @@ namespace SDKImporter.Zuken.CR5000.SCH
 
             TRotationBy90 rotation;
             Pt offset;
-            var pos = this.GetOffsetFromOrigin(instance, out rotation, out offset);
-            if (!pos)
+            var offsetFound = this.GetOffsetFromOrigin(instance, out rotation, out offset);
+            if (!offsetFound)
             {
                 return false;
             }
@@ -1997,8 +1997,8 @@ namespace SDKImporter.Zuken.CR5000.SCH
 
             TRotationBy90 rotation;
             Pt offset;
-            var pos = this.GetOffsetFromOrigin(instance, out rotation, out offset);
-            if (pos)
+            var offsetFound = this.GetOffsetFromOrigin(instance, out rotation, out offset);
+            if (offsetFound)
             {
                 this.SetDisplayOfGraphicalObject(schGraphicalObject, instance.Transform, rotation);
                 schGraphicalObject.MoveByXY(this.AltiumCoord(offset.X), this.AltiumCoord(offset.Y));
