@@ -2623,7 +2623,7 @@ namespace SDKImporter.Zuken.CR5000.SCH
 
             // Text inside a component rotates around the component location; in any other
             // container it rotates around the default point.
-            var compLocation = container is ISch_Component ? ((ISch_Component)(object)container).GetState_Location() : new Point();
+            var compLocation = container is ISch_Component ? ((ISch_Component)container).GetState_Location() : new Point();
 
             var x = display.Origin.X;
             var y = display.Origin.Y;
@@ -2639,7 +2639,7 @@ namespace SDKImporter.Zuken.CR5000.SCH
 
             if (container is ISch_Component)
             {
-                var location = ((ISch_Component)(object)container).GetState_Location();
+                var location = ((ISch_Component)container).GetState_Location();
                 label.RotateBy90(location, r90);
             }
 
