@@ -1488,7 +1488,7 @@ namespace SDKImporter.Zuken.CR5000.SCH
                 if (this.Options.IsProbe(instance.View.Cell.Name) || this.Options.IsProbe(instance.ComponentName))
                 {
                     var probe = (ISch_Probe)CreateSCHObject(TObjectId.eProbe);
-                    ((ISch_ParameterSet)probe).SetState_Name(instance.Name);
+                    probe.SetState_Name(instance.Name);
                     
                     if (!this.SetDisplayOfKnownObject(probe, instance))
                     {
