@@ -18,8 +18,7 @@ namespace SDKImporter.Zuken.CR5000.SCH
         {
             var x = GetNodeValueAsCoord(pointNode, 1);
             var y = GetNodeValueAsCoord(pointNode, 2);
-            Pt point = new Pt(x.Value, y.Value);
-            return point;
+            return new Pt(x.Value, y.Value);
         }
 
         private PathGeometry BuildGeometryPath(EDIFNode pathNode)
@@ -77,12 +76,11 @@ namespace SDKImporter.Zuken.CR5000.SCH
         private Circle BuildGeometryCircle(EDIFNode circleNode)
         {
             circleNode.CheckName("circle");
-            Circle circle = new Circle()
+            return new Circle()
             {
                 Pt1 = BuildPt(circleNode.Childs.First()),
                 Pt2 = BuildPt(circleNode.Childs.Last())
             };
-            return circle;
         }
 
         protected Geometry BuildGeometry(EDIFNode geometryNode)
