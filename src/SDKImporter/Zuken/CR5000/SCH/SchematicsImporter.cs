@@ -644,9 +644,7 @@ namespace SDKImporter.Zuken.CR5000.SCH
                 this.SaveDocument(childDocument);
             }
 
-            ISch_SheetSymbol symbol = this.CreateSheetSymbol(instance, bigPage);
-
-            return symbol;
+            return this.CreateSheetSymbol(instance, bigPage);
         }
 
         /// <summary>
