@@ -120,12 +120,10 @@ namespace SDKImporter.Zuken.CR5000.SCH
                     transform.Origin = BuildPt(pointNode);
                 }
                 else if (child.NameIs("scalex")) {
-                    var scale = BuildPt(child);
-                    transform.ScaleX = scale;
+                    transform.ScaleX = BuildPt(child);
                 }
                 else if (child.NameIs("scaley")) {
-                    var scale = BuildPt(child);
-                    transform.ScaleY = scale;
+                    transform.ScaleY = BuildPt(child);
                 }
                 else
                     LogWarning(String.Format("Unknown child {0} of {1}.", child, node));
