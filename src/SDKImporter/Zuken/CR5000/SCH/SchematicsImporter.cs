@@ -1026,7 +1026,7 @@ namespace SDKImporter.Zuken.CR5000.SCH
             else
             {
                 schComp.SetState_PartCountNoPart0(1);
-                this.ImportSymbolAndPorts(schComp, instance, 1);
+                this.ImportSymbolAndPorts(schComp, instance, OwnerId);
             }
 
             this.AddComponentToLibrary(schComp, name);
