@@ -323,9 +323,9 @@ namespace SDKImporter.Zuken.CR5000.SCH
             {
                 List<ISch_Wire> wires = new List<ISch_Wire>();
                 CreateWires(net.Figure, wires, net.IsBus());
-                foreach (ISch_Wire isch_Wire in wires)
+                foreach (ISch_Wire wire in wires)
                 {
-                    document.AddSchObject(isch_Wire);
+                    document.AddSchObject(wire);
                 }
 
                 ISch_NetLabel netLabel = CreateNetLabel(net);
