@@ -48,16 +48,14 @@ namespace SDKImporter.Common.Geometry
         public static void RotatePoint(double centerX, double centerY, double angle, ref double pointX, ref double pointY)
         {
             double alpha = EDP.Utils.DegreesToRadians(angle);
-            // The names are swapped: sinAlpha holds the cosine and cosAlpha the sine, so the two
-            // lines below are a standard counterclockwise rotation.
-            double sinAlpha = Math.Cos(alpha);
-            double cosAlpha = Math.Sin(alpha);
+            double cosAlpha = Math.Cos(alpha);
+            double sinAlpha = Math.Sin(alpha);
             double x = pointX - centerX;
             double y = pointY - centerY;
             // Results are rounded to whole units, so repeated rotations can drift by up to half a
             // unit each time.
-            pointX = centerX + Math.Round(x * sinAlpha - y * cosAlpha);
-            pointY = centerY + Math.Round(x * cosAlpha + y * sinAlpha);
+            pointX = centerX + Math.Round(x * cosAlpha - y * sinAlpha);
+            pointY = centerY + Math.Round(x * sinAlpha + y * cosAlpha);
         }
 
         /// <summary>
@@ -101,7 +99,7 @@ namespace SDKImporter.Common.Geometry
             }
             if (x1 == x2 && x3 == x4)
                 return null;
-            double a1, b1, y21, a2, b2, x21, x, y;
+            double a1, b1, x21, a2, b2, y21, x, y;
             if (x1 == x2)
             {
                 a2 = (y4 - y3) / (x4 - x3); b2 = y3 - a2 * x3;
@@ -112,11 +110,9 @@ namespace SDKImporter.Common.Geometry
             if (x3 == x4)
             {
                 a1 = (y2 - y1) / (x2 - x1); b1 = y1 - a1 * x1;
-                // Here y21 holds an x value and x21 holds a y value, which is why the Pt arguments
-                // below are swapped.
-                y21 = x3;
-                x21 = a1 * y21 + b1;
-                return new Pt(y21, x21);
+                x21 = x3;
+                y21 = a1 * x21 + b1;
+                return new Pt(x21, y21);
             }
             a1 = x2 != x1 ? (y2 - y1) / (x2 - x1) : 0;
             a2 = x4 != x3 ? (y4 - y3) / (x4 - x3) : 0;

@@ -281,7 +281,7 @@ namespace SDKImporter.Zuken.CR5000
             return pad;
         }
 
-        private bool FindFootprint(String padName, PCBBoard dstBoard, PreferenceHandler preferenceHandler, out PCBFootprint footprint)
+        private bool FindFootprint(String footprintName, PCBBoard dstBoard, PreferenceHandler preferenceHandler, out PCBFootprint footprint)
         {
             footprint = null;
             String dstFileName = preferenceHandler(dstBoard.SrcFileName);
@@ -289,33 +289,32 @@ namespace SDKImporter.Zuken.CR5000
             foreach (var library in libraries)
             {
                 if (Common.Utils.SameText(dstFileName, preferenceHandler(library.SrcFileName)) &&
-                    library.FindFootprintByName(padName, out footprint))
+                    library.FindFootprintByName(footprintName, out footprint))
                     return true;
             }
             return false;
         }
 
         /// <summary>
-        /// Uses the same pairing order. Despite its name, the padName parameter is the footprint
-        /// name being looked up.
+        /// Uses the same pairing order.
         /// </summary>
-        public PCBFootprint FindFootprint(String padName, PCBBoard dstBoard)
+        public PCBFootprint FindFootprint(String footprintName, PCBBoard dstBoard)
         {
             PCBFootprint footprint = null;
             PreferenceHandler preferenceHandler = delegate(String s) { return Path.ChangeExtension(s, String.Empty); };
-            if (FindFootprint(padName, dstBoard, preferenceHandler, out footprint))
+            if (FindFootprint(footprintName, dstBoard, preferenceHandler, out footprint))
                 return footprint;
 
             preferenceHandler = delegate(String s) { return Path.GetDirectoryName(s); };
-            if (FindFootprint(padName, dstBoard, preferenceHandler, out footprint))
+            if (FindFootprint(footprintName, dstBoard, preferenceHandler, out footprint))
                 return footprint;
 
             preferenceHandler = delegate(String s) { return Path.GetFileNameWithoutExtension(s); };
-            if (FindFootprint(padName, dstBoard, preferenceHandler, out footprint))
+            if (FindFootprint(footprintName, dstBoard, preferenceHandler, out footprint))
                 return footprint;
 
             preferenceHandler = delegate(String s) { return String.Empty; };
-            FindFootprint(padName, dstBoard, preferenceHandler, out footprint);
+            FindFootprint(footprintName, dstBoard, preferenceHandler, out footprint);
 
             return footprint;
         }
