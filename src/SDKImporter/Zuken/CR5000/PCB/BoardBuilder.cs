@@ -318,7 +318,7 @@ namespace SDKImporter.Zuken.CR5000.PCB
             }
 
             var layer = Document.Layers.OfType<PCBNonConductiveLayer>().FirstOrDefault(item => item.Name == name &&
-                (!numbers.Any() || item.ReferredConductiveLayers.Select(refered => refered.Name).SequenceEqual(numbers)));
+                (!numbers.Any() || item.ReferredConductiveLayers.Select(referred => referred.Name).SequenceEqual(numbers)));
             if (layer == null)
             {
                 LogWarning(string.Format("Non-conductive layer '{0}' not found.", name));

@@ -664,10 +664,10 @@ namespace SDKImporter.Zuken.CR5000.PCB
 
         protected void Create3DBody(IPCB_Component pcbComponent, PCBComponent component, ILogSection logSection)
         {
-            // maxArea holds the highest upper height among the created bodies. Starting at
+            // maxHeight holds the highest upper height among the created bodies. Starting at
             // int.MinValue and clamping with Math.Max below gives a component height of 0 when no
             // body qualifies.
-            int maxArea = int.MinValue;
+            int maxHeight = int.MinValue;
             foreach (PCBPrimitive primitive in component.Primitives)
             {
               
@@ -682,13 +682,13 @@ namespace SDKImporter.Zuken.CR5000.PCB
                     {
                            continue;
                     }
-                    // The upper height counts toward maxArea before the body is known to be valid,
+                    // The upper height counts toward maxHeight before the body is known to be valid,
                     // so a body that is dropped later still affects the component height.
                     int lowerHeight = AltiumCoord(compArea.LowerHeight.Value);
                     int upperHeight = AltiumCoord(compArea.UpperHeight.Value);
-                    if (upperHeight > maxArea)
+                    if (upperHeight > maxHeight)
                     {
-                        maxArea = upperHeight;
+                        maxHeight = upperHeight;
                     }
 
                     IPCB_ComponentBody body = (IPCB_ComponentBody)GlobalVars.PCBServer.PCBObjectFactory(TObjectId.ComponentBody, TDimensionKind.eNoDimension, TObjectCreationMode.eCreate_Default);
@@ -754,7 +754,7 @@ namespace SDKImporter.Zuken.CR5000.PCB
                    
                 }
             }
-            pcbComponent.SetState_Height(Math.Max(0, maxArea));
+            pcbComponent.SetState_Height(Math.Max(0, maxHeight));
         }
 
         /// <summary>
