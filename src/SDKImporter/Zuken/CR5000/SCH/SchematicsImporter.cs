@@ -1441,12 +1441,12 @@ namespace SDKImporter.Zuken.CR5000.SCH
 
             if (this.Options.RecognizePowerPorts && instance.ParentPort != null)
             {
-                string name1 = instance.ParentPort.Name;
-                var offPageName = instance.ParentPort.ParentPage.ParentView.OffPageConnectors.FindByName(name1);
+                string parentPortName = instance.ParentPort.Name;
+                var offPageConnector = instance.ParentPort.ParentPage.ParentView.OffPageConnectors.FindByName(parentPortName);
                 var prop = instance.Properties.FindByName("componentType");
                 // A port is created either when the parent port name matches an off-page connector
                 // of its view, or when the componentType property has this exact value.
-                if (offPageName != null || (prop != null && prop.Value == "256"))
+                if (offPageConnector != null || (prop != null && prop.Value == "256"))
                 {
                     var port = (ISch_Port)CreateSCHObject(TObjectId.ePort);
                     if (!this.SetDisplayOfPort(port, instance))
